@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Security.Policy;
 using System.ServiceProcess;
 using System.Threading;
 
