@@ -8,6 +8,8 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DG.Application")]
+
 namespace DG.DB
 {
 	/// <summary>What Connection.GetInstance() hands out: the settings of the open connection.</summary>
@@ -156,14 +158,39 @@ namespace DG.DB
 		/// rs is then on the first row.</summary>
 		public static bool GetResults(string sql, out Results rs)
 		{
+			return GetResults(sql, out rs, new SqlParameter[0]);
+		}
+
+		/// <summary>GetResults with the values the SQL names (@Name) given as parameters.</summary>
+		internal static bool GetResults(string sql, out Results rs, params SqlParameter[] parameters)
+		{
 			var table = new DataTable();
 			using (var command = NewCommand(sql))
 			using (var adapter = new SqlDataAdapter(command))
 			{
+				command.Parameters.AddRange(parameters);
 				adapter.Fill(table);
+				command.Parameters.Clear();
 			}
 			rs = new Results(table);
 			return rs.HasMoreRecords();
+		}
+
+		/// <summary>Execute with the values the SQL names (@Name) given as parameters.</summary>
+		internal static int Execute(string sql, params SqlParameter[] parameters)
+		{
+			using (var command = NewCommand(sql))
+			{
+				command.Parameters.AddRange(parameters);
+				try
+				{
+					return command.ExecuteNonQuery();
+				}
+				finally
+				{
+					command.Parameters.Clear();
+				}
+			}
 		}
 
 		public static bool ExecuteSQLStringWithRs(SQLString sql, out Results rs)
@@ -179,10 +206,7 @@ namespace DG.DB
 
 		public static int Execute(string sql)
 		{
-			using (var command = NewCommand(sql))
-			{
-				return command.ExecuteNonQuery();
-			}
+			return Execute(sql, new SqlParameter[0]);
 		}
 
 		public static int ExecuteSQLString(SQLString sql)

@@ -50,10 +50,8 @@ namespace DG.DB.Utils
 			Results rs = null;
 			try
 			{
-				var sql = new SQLString("SELECT Value FROM ProtectedData WHERE Category = [@Category] AND Name = [@Name]");
-				sql.addString("@Category", category.ToString());
-				sql.addString("@Name", name);
-				if (Connection.ExecuteSQLStringWithRs(sql, out rs))
+				if (Connection.GetResults("SELECT Value FROM ProtectedData WHERE Category = @Category AND Name = @Name", out rs,
+					new SqlParameter("@Category", category.ToString()), new SqlParameter("@Name", name)))
 					return new DGProtectedDataValue(category, name, rs.FieldValueString("Value"));
 				return null;
 			}
