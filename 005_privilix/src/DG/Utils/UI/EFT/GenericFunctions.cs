@@ -5,11 +5,9 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
 
-using Raptor.Repository.EForms.EFT;
 using Raptor.Utilities.Email;
 
 using WinUtils.eft;
-using WinUtils.ExceptionHandling;
 
 namespace DG.Utils.UI.EFT
 {
@@ -251,11 +249,11 @@ namespace DG.Utils.UI.EFT
                 throw new Exception("20, EFTCreator.CreateFile, File output location specified, , ");
             }
 
-            // Callers may pass the folder with or without a trailing backslash. The file name is
+            // Callers may pass the folder with or without a trailing separator. The file name is
             // appended directly to it.
-            if (!strTemp.EndsWith("\\"))
+            if (!strTemp.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                strTemp += "\\";
+                strTemp += Path.DirectorySeparatorChar;
             }
 
             return strTemp;
@@ -791,6 +789,7 @@ namespace DG.Utils.UI.EFT
             int iWhole;
             int iPart;
 
+            curAmount = Math.Round(curAmount, 2, MidpointRounding.AwayFromZero);
             iWhole = (int)(curAmount > 0 ? Math.Floor(curAmount) : Math.Ceiling(curAmount));
             iPart = Convert.ToInt32(Math.Round(((curAmount - iWhole) * 100), 2));
             return PadLeft(iWhole.ToString(), iLength - 2, "0") + PadLeft(iPart.ToString(), 2, "0");
