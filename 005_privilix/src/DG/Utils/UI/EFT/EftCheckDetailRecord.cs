@@ -44,12 +44,9 @@ namespace DG.Utils.UI.EFT
             this.InvoiceNumber = rs.NZFieldValueString("InvoiceNumber");
             if (!rs.FieldValueIsNull("DueDate"))
                 this.DueDate = rs.FieldValueDateTime("DueDate");
-            if (!rs.FieldValueIsNull("Total"))
-                this.Total = rs.FieldValueDecimal("Total");
-            if (!rs.FieldValueIsNull("TermDiscount"))
-                this.TermDiscount = rs.FieldValueDecimal("TermDiscount");
-            if (!rs.FieldValueIsNull("AmountPaidOnInvoice"))
-                this.AmountPaidOnInvoice = rs.FieldValueDecimal("AmountPaidOnInvoice");
+            this.Total = rs.NZFieldValueDecimal("Total");
+            this.TermDiscount = rs.NZFieldValueDecimal("TermDiscount");
+            this.AmountPaidOnInvoice = rs.NZFieldValueDecimal("AmountPaidOnInvoice");
         }
         #endregion
     }
