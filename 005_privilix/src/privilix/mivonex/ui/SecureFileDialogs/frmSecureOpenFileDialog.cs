@@ -31,11 +31,11 @@ namespace privilix.mivonex.ui.SecureFileDialogs
             imgList.Images.Add(new Bitmap(16, 16));
             imgList.Images.Add(new Bitmap(16, 16));
 
-            fileTree = new MultiSelectTreeView { ImageList = imgList, HideSelection = false, Location = new Point(12, 12), Size = new Size(420, 300) };
-            lblFileType = new Label { Text = "Files of type:", Location = new Point(12, 325), Size = new Size(80, 20) };
-            cbFileType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(96, 322), Size = new Size(336, 21) };
-            btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(276, 355), Size = new Size(75, 23) };
-            btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(357, 355), Size = new Size(75, 23) };
+            fileTree = new MultiSelectTreeView { Name = "fileTree", ImageList = imgList, HideSelection = false, Location = new Point(12, 12), Size = new Size(420, 300) };
+            lblFileType = new Label { Name = "lblFileType", Text = "Files of type:", Location = new Point(12, 325), Size = new Size(80, 20) };
+            cbFileType = new ComboBox { Name = "cbFileType", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(96, 322), Size = new Size(336, 21) };
+            btnOK = new Button { Name = "btnOK", Text = "OK", DialogResult = DialogResult.OK, Location = new Point(276, 355), Size = new Size(75, 23) };
+            btnCancel = new Button { Name = "btnCancel", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(357, 355), Size = new Size(75, 23) };
 
             fileTree.BeforeExpand += fileTree_BeforeExpand;
             cbFileType.SelectedIndexChanged += cbFileType_SelectedIndexChanged;

@@ -33,13 +33,13 @@ namespace privilix.mivonex.ui.SecureFileDialogs
 
         private void InitializeComponent()
         {
-            lblSaveToMessage = new Label { Location = new Point(12, 12), Size = new Size(420, 34) };
-            lblFileName = new Label { Text = "File name:", Location = new Point(12, 58), Size = new Size(80, 20) };
-            FileName = new TextBox { Location = new Point(96, 55), Size = new Size(336, 20) };
-            lblExtensions = new Label { Text = "Save as type:", Location = new Point(12, 88), Size = new Size(80, 20) };
-            cbExtensions = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(96, 85), Size = new Size(336, 21) };
-            btnSave = new Button { Text = "Save", Location = new Point(276, 120), Size = new Size(75, 23) };
-            btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(357, 120), Size = new Size(75, 23) };
+            lblSaveToMessage = new Label { Name = "lblSaveToMessage", Location = new Point(12, 12), Size = new Size(420, 34) };
+            lblFileName = new Label { Name = "lblFileName", Text = "File name:", Location = new Point(12, 58), Size = new Size(80, 20) };
+            FileName = new TextBox { Name = "FileName", Location = new Point(96, 55), Size = new Size(336, 20) };
+            lblExtensions = new Label { Name = "lblExtensions", Text = "Save as type:", Location = new Point(12, 88), Size = new Size(80, 20) };
+            cbExtensions = new ComboBox { Name = "cbExtensions", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(96, 85), Size = new Size(336, 21) };
+            btnSave = new Button { Name = "btnSave", Text = "Save", Location = new Point(276, 120), Size = new Size(75, 23) };
+            btnCancel = new Button { Name = "btnCancel", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(357, 120), Size = new Size(75, 23) };
 
             FileName.KeyPress += FileName_KeyPress;
             btnSave.Click += btnSave_Click;
