@@ -430,6 +430,7 @@ namespace da_Configure
                 DGServer = dctArgs["DGServer"],
                 DGServerPort = (dctArgs.ContainsKey("DGServerPort") ? Convert.ToInt32(dctArgs["DGServerPort"]) : 1331),
                 ProfileName = dctArgs["User"],
+                CurrentUser = dctArgs["User"],
                 Company = dctArgs["Company"],
                 CurrentApplicationID = 0
             };

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using DG;
-using DG.Common.Utils.TrackedThreads;
+using static DG.Common.Utils.TrackedThreads;
 using DG.DB;
 using DG.DB.Utils.Core;
 using DG.Environment;
