@@ -1,0 +1,2 @@
+-- Run on the company database by da_ConfigureAPP and by the data process. Neither reads an
+-- analytics e-view, so there is nothing to install.

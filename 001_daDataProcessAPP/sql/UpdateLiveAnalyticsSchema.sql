@@ -1,0 +1,2 @@
+-- Run by the data process on the company database before each run. The data process reads
+-- no live analytics object there, so there is nothing to update.

@@ -1,0 +1,2 @@
+-- Run by da_ConfigureAPP on the company database. No code here names a live analytics
+-- report, so there is nothing to define.

@@ -1,0 +1,2 @@
+-- Run by da_ConfigureAPP on the company database. The data process reads no live analytics
+-- object there, so there is nothing to install.

@@ -1,0 +1,2 @@
+-- Run by da_ConfigureAPP on the company database. InstallLiveAnalyticsSchema.sql installs
+-- nothing, so there is nothing to remove. The dealer connection procedures stay.
