@@ -41,6 +41,8 @@ namespace DG.Utils.UI.Logon
 			ShowInTaskbar = false;
 			TopMost = true;
 			CenterToScreen();
+			// The callers keep no message loop running while the splash is up: let it map and paint.
+			Application.DoEvents();
 		}
 	}
 }
