@@ -501,14 +501,19 @@ namespace da_ConfigureAPP
     {
       bool            bChange = false;
 
-      // New takes priority over delete. A new entry marked for deletion is still added to the
-      // file.
-      if( _isNew )
+      // A new entry deleted before it was written has nothing in the file to remove.
+      if( _isNew && _isToBeDeleted )
+      {
+        bChange = true;
+      }
+      else if( _isNew )
       {
         // Create a new node and append to the lines.
         XmlElement    config = configDoc.CreateElement( "add" );
         SetOrUpdateConfigEntry( config );
         configLines.AppendChild( config );
+        _entryNode = config;
+        _originalKey = _key;
         bChange = true;
         _isNew = false;
         _isChanged = false;

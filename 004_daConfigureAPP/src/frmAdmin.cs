@@ -195,7 +195,7 @@ namespace da_ConfigureAPP
 		{
 			try
 			{
-				MachineSettings.SaveWindowState("eAdmin", (Form)this);
+				MachineSettings.SaveWindowState("da_Configure", (Form)this);
 			}
 			catch (Exception ex)
 			{

@@ -141,7 +141,7 @@ namespace da_ConfigureAPP {
                 foreach (var keyItem in _entryList.Keys) {
                     var item = _entryList[keyItem];
                     //verify not same entry, value keys is not matching (except to be deleted items)
-                    if (_entry.KeyID != item.KeyID) {
+                    if (_entry != item) {
                         // String == is an ordinal, case-sensitive match. The entry being edited
                         // (same KeyID) and entries marked for deletion never count as clashes.
                         if (txtEntryIdentifier.Text == item.KeyValue && item.IsToBeDeleted == false) {

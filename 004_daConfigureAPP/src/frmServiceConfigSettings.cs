@@ -355,7 +355,7 @@ namespace da_ConfigureAPP
                         {
                             // Entries marked for removal leave _entryList only after
                             // UpdateToConfiguration reports a change.
-                            _entryList.Remove(entry.KeyID);
+                            _entryList.RemoveAt(_entryList.IndexOfValue(entry));
                         }
                     }
                 }
