@@ -1,15 +1,5 @@
-using System;
 using System.Data.SqlClient;
-using System.Windows.Forms;
 
-using coshCTL;
-using coshUTL;
-using coshDBUTL;
-using coshWUTL;
-using shDBI;
-using shDGCLI;
-using shRSRCT;
-using coshLG;
 
 namespace da_DataProcessAPP
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 namespace da_DataProcessAPP
 {

@@ -1,17 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Data.SqlClient;
-using System.Net.NetworkInformation;
-using da_ud_Configuration;
-using da_ud_UserPreferences;
-using SHCommonChild;
-using SHCommonChild.database;
-using SHCOMM;
-using SHCommon;
-using SHInfo1;
-using SHInfo2;
-using System.Windows.Forms;
-using System.Data.Sql;
 namespace da_DataProcessAPP
 {
     public partial class AnalyticsDataProcess

@@ -1,6 +1,3 @@
-using System;
-using System.Data.SqlClient;
-using System.Windows.Forms;
 namespace da_DataProcessAPP
 {
 	public partial class AnalyticsDataProcess

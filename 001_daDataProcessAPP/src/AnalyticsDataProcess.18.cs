@@ -1,5 +1,3 @@
-using coshCTL.State;
-using da_DataProcessAPP.Utilities;
 using System;
 using System.Data.SqlClient;
 

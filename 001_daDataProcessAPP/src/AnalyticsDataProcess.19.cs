@@ -1,12 +1,5 @@
-using System;
 using System.Data.SqlClient;
 
-using da_CACTI;
-using da_CommandLine;
-using da_Common;
-using da_email;
-using sh_utilities;
-using xlsx_writer;
 
 
 namespace da_DataProcessAPP

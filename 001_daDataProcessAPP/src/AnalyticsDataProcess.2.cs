@@ -1,13 +1,9 @@
 using System;
 using System.Data;
-using System.Windows.Forms;
 using System.Data.SqlClient;
 
-using Microsoft.Win32;
 
 using DG.Utils;
-using DG.Environment;
-using DG.DB.Utils;
 
 namespace da_DataProcessAPP {
   public partial class AnalyticsDataProcess {

@@ -1,9 +1,5 @@
 using System;
-using System.Data.OleDb;
 using System.Data.SqlClient;
-using System.Windows.Forms;
-using coshDBUTL;
-using coshLG;
 
 namespace da_DataProcessAPP
 {

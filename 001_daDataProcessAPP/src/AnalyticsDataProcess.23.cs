@@ -1,9 +1,6 @@
 using System;
 using System.Data.SqlClient;
 
-using shCTLDataProcess = CoreObjects.ControlAPPCore.Data.DataProcess;
-using coshWUTL = CommonObjects.Utility.WindowsUtility.Utility;
-using coshDBUTL = CommonObjects.Utility.Database.Utility;
 
 namespace da_DataProcessAPP
 {

@@ -1,4 +1,3 @@
-using DG.DBUtils;
 using DG.Utils;
 using System;
 using System.Data;

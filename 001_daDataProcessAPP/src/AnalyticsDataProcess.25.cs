@@ -2,24 +2,6 @@
 
 using System;
 using DG.Utils;
-using DG.Globalize;
-using DG.DBData.Resources;
-using DG.Utils.Files;
-using DG.DBData;
-using DG.DBData.Common;
-using DG.DBData.Data;
-using DG.ExceptionHandling;
-using DG.Connection;
-using DG.CEH;
-using DG.Utils.Logging;
-using CE.Data;
-using DG.Utils.Settings;
-using DG.ApplicationCompliance;
-using CE.DBData;
-using System.Web;
-using System.Net.Mail;
-using System.Windows;
-using CE.ML;
 #endregion
 
 namespace da_DataProcessAPP

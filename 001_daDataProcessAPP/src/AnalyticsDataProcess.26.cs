@@ -1,10 +1,8 @@
 namespace da_DataProcessAPP
 {
-    using Configuration.CodeCompliance;
     using DG.Utils;
     using System;
     using System.Data.SqlClient;
-    using System.Diagnostics;
 
     public partial class AnalyticsDataProcess
     {

@@ -1,10 +1,4 @@
-using System;
-using System.Web.Services.Protocols;
 using System.Data.SqlClient;
-using System.Security.Cryptography;
-using coshBUS;
-using DG.DGDBCatalog.Remoting;
-using da_ApplicationRegistration.ServerProxyWebRefrerence;
 
 
 namespace da_DataProcessAPP

@@ -20,7 +20,7 @@ namespace da_DataProcessAPP
             // label.
             if (progress != null) { progress.InitStage(stageIndex: 0, stageLabel: "Add new backing data records"); }
 
-            RecordProcessStep(text: "Push New Backing Records");
+            RecordProcessStep(stepText: "Push New Backing Records");
             // None of these statements run in a transaction. If one step fails, everything before
             // it stays committed, and the next run continues correctly only because the inserts
             // skip rows that are already present.
@@ -29,7 +29,7 @@ namespace da_DataProcessAPP
                 // Metrics are rebuilt from scratch on every run. Without this delete, the per-date
                 // counts inserted below would be added a second time on each run.
                 cmdTmp = new System.Data.SqlClient.SqlCommand("DELETE FROM " + AnalyticsReference + ".dbo.aidCollectedMetrics", _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // This yields at most one row, stamped with the time of this run. If the registry
                 // entry is missing, no row is inserted, and CONVERT fails the whole step when the
@@ -41,7 +41,7 @@ namespace da_DataProcessAPP
                                              "FROM   CORegValues" + System.Environment.NewLine +
                                              "WHERE  Name = 'AccrueOnLastDayOfCycle'"
                                             , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Produces one count per ReadingDate, excluding sources that contain "auto" or
                 // "web". LIKE follows the column collation, so the match is case-insensitive only
@@ -56,7 +56,7 @@ namespace da_DataProcessAPP
                                              "AND    MeterSource NOT LIKE '%web%'" + System.Environment.NewLine +
                                              "GROUP BY ReadingDate"
                                             , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Counts purchase orders per Date whose Description does not begin with "ILC-". A
                 // NULL Description is excluded from the count in the same way.
@@ -68,7 +68,7 @@ namespace da_DataProcessAPP
                                              "WHERE  Description NOT LIKE 'ILC-%'" + System.Environment.NewLine +
                                              "GROUP BY Date"
                                           , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Lookup and reference tables are copied before the tables whose columns point to
                 // them. Customers, contracts, invoices and aging details carry these IDs, so keep
@@ -81,7 +81,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.shdTransactionTypes i ON e.TransactionTypeID=i.TransactionTypeID" + System.Environment.NewLine +
                                              "WHERE i.TransactionTypeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.scdContractCodes (ContractCodeID, ContractCode, Description)" + System.Environment.NewLine +
                                              "SELECT e.ContractCodeID," + System.Environment.NewLine +
@@ -91,7 +91,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdContractCodes a ON e.ContractCodeID=a.ContractCodeID" + System.Environment.NewLine +
                                              "WHERE  a.ContractCodeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdModelCategories (ModelCategoryID, ModelCategory, Description)" + System.Environment.NewLine +
                                              "SELECT e.ModelCategoryID," + System.Environment.NewLine +
@@ -101,7 +101,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdModelCategories a ON e.ModelCategoryID = a.ModelCategoryID" + System.Environment.NewLine +
                                              "WHERE  a.ModelCategoryID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.shdAttributes (AttributeID, AttributeName)" + System.Environment.NewLine +
                                              "SELECT e.ShAttributeID, e.AttributeName" + System.Environment.NewLine +
@@ -109,7 +109,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.shdAttributes i ON e.ShAttributeID=i.AttributeID" + System.Environment.NewLine +
                                              "WHERE i.AttributeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The anti-join matches on all three columns. A source row whose PropertyID
                 // already exists under a different equipment or attribute still counts as new and
@@ -123,7 +123,7 @@ namespace da_DataProcessAPP
                                              "WHERE i.EquipmentID IS NULL" + System.Environment.NewLine +
                                              "AND   i.AttributeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Uses an inner join to account types, so an account whose AccountTypeID has no
                 // matching type is never copied. It will keep being skipped on every run until
@@ -149,7 +149,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.gldAccounts i ON e.AccountID=i.AccountID" + System.Environment.NewLine +
                                              "WHERE i.AccountID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Balance, Active and the other columns are copied only on first insert. Later
                 // changes to an existing group or account in the source never reach the analytics
@@ -172,7 +172,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.gldBalanceSheetGroups a ON e.BalanceSheetGroupID=a.BalanceSheetGroupID" + System.Environment.NewLine +
                                              "WHERE a.BalanceSheetgroupID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdMakes (MakeID," + System.Environment.NewLine +
                                                          "                                               Make," + System.Environment.NewLine +
@@ -190,7 +190,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdMakes i ON e.MakeID=i.MakeID" + System.Environment.NewLine +
                                              "WHERE  i.MakeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdModels (ModelID," + System.Environment.NewLine +
                                                          "                                                Model," + System.Environment.NewLine +
@@ -212,7 +212,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdModels i ON e.ModelID=i.ModelID" + System.Environment.NewLine +
                                              "WHERE  i.ModelID IS NULL"
                                           , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The source column is spelled UpdatorID while the target column is UpdaterID. The
                 // same mismatch appears in the agent and customer inserts, so keep both spellings
@@ -255,7 +255,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.apdVendors i ON e.VendorID=i.VendorID" + System.Environment.NewLine +
                                              "WHERE  i.VendorID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The inner join to meter type categories drops any meter type whose category is
                 // missing.
@@ -278,7 +278,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.mtdMeterTypes          i ON e.MeterTypeID=i.MeterTypeID" + System.Environment.NewLine +
                                              "WHERE  i.MeterTypeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.scdBillCodes (BillCodeID," + System.Environment.NewLine +
                                                          "                                                   BillCode," + System.Environment.NewLine +
@@ -302,7 +302,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdBillCodes i ON e.BillCodeID=i.BillCodeID" + System.Environment.NewLine +
                                              "WHERE i.BillCodeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.gldBranches (BranchID," + System.Environment.NewLine +
                                                          "                                                  BranchNumber," + System.Environment.NewLine +
@@ -316,7 +316,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.gldBranches i ON e.BranchID=i.BranchID" + System.Environment.NewLine +
                                              "WHERE  i.BranchID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.gldDivisions (DivisionID, DivisionNumber, DivisionName, IsMainDivision, Active)" + System.Environment.NewLine +
                                              "SELECT e.DivisionID," + System.Environment.NewLine +
@@ -328,11 +328,11 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.gldDivisions a ON e.DivisionID=a.DivisionID" + System.Environment.NewLine +
                                              "WHERE a.DivisionID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Sigh, circular references with manager.id as manager == agent; disable the FK check and re-enable when done
                 cmdTmp = new System.Data.SqlClient.SqlCommand("ALTER TABLE shdAgents NOCHECK CONSTRAINT FK_shdAgents_ManagerID_shdAgents", _ConnectionDA);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Disabling the check lets an agent row be inserted before the manager row it
                 // points to, since both arrive in the same batch. Each role flag is 0 when there
@@ -382,14 +382,14 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.shdAgents i ON e.AgentID=i.AgentID" + System.Environment.NewLine +
                                              "WHERE  i.AgentID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Re-enabling without WITH CHECK leaves the constraint marked as not trusted. Rows
                 // inserted while it was off are not validated at this point.
                 cmdTmp = new System.Data.SqlClient.SqlCommand("ALTER TABLE shdAgents CHECK CONSTRAINT FK_shdAgents_ManagerID_shdAgents", _ConnectionDA);
                 // A failure here is only logged, so the run continues with the manager constraint
                 // still disabled. A later run re-enables it at the same point.
-                try { ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds, recoverCommFaults: true); } catch { RecordInformationalText(text: "Warning: could not re-enable the Agent-Manager linkage check on the [shdAgents] table -- could be corrupt data!"); }
+                try { ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds, reThrowException: true); } catch { RecordInformationalText(information: "Warning: could not re-enable the Agent-Manager linkage check on the [shdAgents] table -- could be corrupt data!"); }
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.cmdContacts(ContactID," + System.Environment.NewLine +
                                                          "                                                ContactNumber," + System.Environment.NewLine +
@@ -429,7 +429,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.cmdContacts i ON e.ContactID=i.ContactID" + System.Environment.NewLine +
                                              "WHERE  i.ContactID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.gldDepartments (DeptID," + System.Environment.NewLine +
                                                          "                                               DeptNumber," + System.Environment.NewLine +
@@ -443,7 +443,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.gldDepartments i ON e.DeptID=i.DeptID" + System.Environment.NewLine +
                                              "WHERE  i.DeptID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdSalesCodes (SalesCodeID," + System.Environment.NewLine +
                                                          "                                               SalesCode," + System.Environment.NewLine +
@@ -455,7 +455,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdSalesCodes a ON e.SalesCodeID=a.SalesCodeID" + System.Environment.NewLine +
                                              "WHERE a.SalesCodeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Defined outside this file. It runs after agents, contacts, departments and sales
                 // codes are present, and before the tax, warehouse and customer steps.
@@ -473,7 +473,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.shdTaxAuthorities i ON e.TaxAuthorityID=i.TaxAuthorityID" + System.Environment.NewLine +
                                              "WHERE  i.TaxAuthorityID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.shdTaxCodes (TaxCodeID," + System.Environment.NewLine +
                                                          "                                                  TaxCode," + System.Environment.NewLine +
@@ -487,7 +487,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.shdTaxCodes i ON e.TaxCodeID=i.TaxCodeID" + System.Environment.NewLine +
                                              "WHERE  i.TaxCodeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdWarehouses (WarehouseID," + System.Environment.NewLine +
                                                          "                                                    Warehouse," + System.Environment.NewLine +
@@ -501,7 +501,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdWarehouses i ON e.WarehouseID=i.WarehouseID" + System.Environment.NewLine +
                                              "WHERE  i.WarehouseID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Bins come after warehouses because each bin carries a WarehouseID.
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdBins (BinID," + System.Environment.NewLine +
@@ -518,10 +518,10 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.icdBins i ON e.BinID=i.BinID" + System.Environment.NewLine +
                                              "WHERE  i.BinID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Sigh, need to disable to reduce overhead (but will re-enable after if all good)
-                ExecuteNonQuery(cmd: "ALTER TABLE dbo.ardCustomers NOCHECK CONSTRAINT ALL", recoverCommFaults: true);
+                ExecuteNonQuery(sql: "ALTER TABLE dbo.ardCustomers NOCHECK CONSTRAINT ALL", inAnalytics: true);
 
                 // Customers can reference other customers through ParentCustomerID, BillToID and
                 // LocationID, and checks are off while they load. ParentCustomerID falls back to
@@ -607,13 +607,13 @@ namespace da_DataProcessAPP
                                              "WHERE  i.CustomerID IS NULL" + System.Environment.NewLine +
                                              "ORDER BY e.CustomerID"
                                           , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Sigh, see note above on disable..
-                ExecuteNonQuery(cmd: "ALTER TABLE dbo.ardCustomers CHECK CONSTRAINT ALL", recoverCommFaults: true);
+                ExecuteNonQuery(sql: "ALTER TABLE dbo.ardCustomers CHECK CONSTRAINT ALL", inAnalytics: true);
                 // Re-enabling without WITH CHECK does not validate the rows just loaded. This DBCC
                 // run reports any rows that break a constraint, but it does not remove them.
-                ExecuteNonQuery(cmd: "DBCC CHECKCONSTRAINTS(ardCustomers)", recoverCommFaults: true);
+                ExecuteNonQuery(sql: "DBCC CHECKCONSTRAINTS(ardCustomers)", inAnalytics: true);
 
                 // ardCustomers.OnHoldCode & .Term wasn't intended to stay saved - update with joins; also need oldest order (from Orders table) for Loyalty Year resets
                 cmdTmp = new System.Data.SqlClient.SqlCommand("UPDATE c" + System.Environment.NewLine +
@@ -628,7 +628,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN ShOnHoldCodes shh ON shh.OnHoldCodeID = a.OnHoldCodeID" + System.Environment.NewLine +
                                              "LEFT JOIN ShTerms       sht on sht.TermID = a.TermID" + System.Environment.NewLine
                                           , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.scdTerminationCodes (TerminationCodeID,TerminationCode,Description,Active)" + System.Environment.NewLine +
                                              "SELECT e.TerminationCodeID," + System.Environment.NewLine +
@@ -639,7 +639,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdTerminationCodes a ON e.TerminationCodeID=a.TerminationCodeID" + System.Environment.NewLine +
                                              "WHERE  a.TerminationCodeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The billing-cycle table is joined twice, once for the base cycle and once for
                 // the overage cycle, and the two aliases must stay distinct. Contracts are
@@ -750,7 +750,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdContracts i ON e.ContractID=i.ContractID" + System.Environment.NewLine +
                                              "WHERE  i.ContractID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Only invoices created inside the half-open window (oldest, latest] are copied.
                 // An invoice created exactly at the oldest cutoff is excluded, and one exactly at
@@ -794,7 +794,7 @@ namespace da_DataProcessAPP
                                              "AND   e.CreateDate>  " + oldestFormattedCutoff + System.Environment.NewLine +
                                              "AND   e.CreateDate <= " + latestFormattedCutoff
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The Location column takes the customer number of the location, or of the
                 // customer itself when LocationID is null. That value is NULL when no matching
@@ -841,7 +841,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN ARCustomers       c ON c.CustomerID = ISNULL(e.LocationID, e.CustomerID)" + System.Environment.NewLine +
                                              "WHERE  i.EquipmentID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.scdContractDetails(ContractDetailID," + System.Environment.NewLine +
                                                          "                                       ContractID," + System.Environment.NewLine +
@@ -867,7 +867,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdContractDetails i ON e.ContractDetailID=i.ContractDetailID" + System.Environment.NewLine +
                                              "WHERE  i.ContractDetailID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.scdCallTypes (CallTypeID, CallType, Description, Category)" + System.Environment.NewLine +
                                              "SELECT e.CallTypeID," + System.Environment.NewLine +
@@ -878,7 +878,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdCallTypes a ON a.CallTypeID=e.CallTypeID" + System.Environment.NewLine +
                                              "WHERE  a.CallTypeID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // The source Date column is stored as OpenDate, and the on-hold description is
                 // NULL when the call has no on-hold code.
@@ -898,7 +898,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.scdCalls i ON e.CallID=i.CallID" + System.Environment.NewLine +
                                              "WHERE  i.CallID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.mtdMeters (MeterID, MeterTypeID)" + System.Environment.NewLine +
                                              "SELECT e.MeterID," + System.Environment.NewLine +
@@ -907,7 +907,7 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.mtdMeters a ON e.MeterID = a.MeterID" + System.Environment.NewLine +
                                              "WHERE  a.MeterID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.mtdMeterSources (MeterSourceID, MeterSource, Description)" + System.Environment.NewLine +
                                              "SELECT e.MeterSourceID," + System.Environment.NewLine +
@@ -917,23 +917,23 @@ namespace da_DataProcessAPP
                                              "LEFT JOIN " + AnalyticsReference + ".dbo.mtdMeterSources a ON e.MeterSourceID=a.MeterSOurceID" + System.Environment.NewLine +
                                              "WHERE  a.MeterSourceID IS NULL"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Service hours are fully replaced. The SELECT * insert depends on both tables
                 // having identical columns in the same order, so adding a column to either side
                 // breaks this step.
                 cmdTmp = new System.Data.SqlClient.SqlCommand("DELETE FROM " + AnalyticsReference + ".dbo.shdServiceHours", _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 cmdTmp = new System.Data.SqlClient.SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.shdServiceHours" + System.Environment.NewLine +
                                              "SELECT * FROM ShServiceHours"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Aging details are fully rebuilt as a snapshot of open balances as of the latest
                 // cutoff.
                 cmdTmp = new System.Data.SqlClient.SqlCommand("DELETE FROM " + AnalyticsReference + ".dbo.ardAgingDetails", _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
 
                 // Must run after ardInvoices is loaded. For types 1 to 13 that have a source
                 // invoice, a row is kept only if that invoice is already in the analytics copy, so
@@ -977,7 +977,7 @@ namespace da_DataProcessAPP
                                              "AND    p.Date <= " + latestFormattedCutoff + System.Environment.NewLine +
                                              "AND    (p.TransactionTypeID NOT BETWEEN 1 AND 13 OR i.InvoiceID IS NULL OR x.InvoiceID IS NOT NULL)"
                                            , _Connection);
-                ExecuteNonQuery(cmd: cmdTmp, timeoutInSeconds: _regularTimeoutInSeconds);
+                ExecuteNonQuery(cmd: cmdTmp, timeoutValue: _regularTimeoutInSeconds);
             }
             catch (System.Exception X)
             {

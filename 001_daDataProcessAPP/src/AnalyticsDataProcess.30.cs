@@ -1,16 +1,8 @@
 using System;
-using System.Diagnostics;
-using System.Windows.Forms;
-using System.Reflection;
 using System.Data;
 using System.Data.SqlClient;
 
 using DG.Utils;
-using DG.Utils.Options;
-using DG.Utils.DB;
-using SH.Comm;
-using SH.Comm.BO;
-using SH.Comm.BO.DataDictionary;
 
 namespace da_DataProcessAPP
 {

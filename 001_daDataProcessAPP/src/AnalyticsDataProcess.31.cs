@@ -1,7 +1,5 @@
 using System;
-using DGLib2;
 using System.Data.SqlClient;
-using da_DBLib;
 using DG.Utils;
 
 namespace da_DataProcessAPP

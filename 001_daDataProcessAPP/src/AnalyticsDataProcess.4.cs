@@ -1,10 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Drawing.Printing;
-using System.Security.Principal;
 using System.Text;
-using System.Xml.Serialization;
 using DG.Utils;
 
 namespace da_DataProcessAPP

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.Windows.Forms;
 using DGUtils = DG.Utils;
 
 namespace da_DataProcessAPP

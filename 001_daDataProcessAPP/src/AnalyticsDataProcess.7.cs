@@ -1,7 +1,4 @@
-using System;
-using System.CodeDom;
 using System.Data.SqlClient;
-using System.Windows.Forms;
 using DG.Utils;
 
 namespace da_DataProcessAPP

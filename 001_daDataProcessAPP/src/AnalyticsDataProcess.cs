@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Threading;
 using System.Reflection;
 using System.IO;
 using System.Globalization;
@@ -10,16 +9,7 @@ using System.Text;
 using DG.DB;
 using DG.Resources;
 using DG.Lang;
-using DG.DAL.Comm;
-using DG.XML;
-using DG.COMM;
-using DG.DGCOMM;
-using DG.Control;
-using DG.MultiDataGrid;
-using DG.MDGV2;
 using DG.Utils;
-using DG.Utils.Reports;
-using DG.Utils.DataQuery;
 using DG.Environment;
 
 namespace da_DataProcessAPP
@@ -108,6 +98,18 @@ namespace da_DataProcessAPP
 		StreamWriter _traceStream;
 
 		string _diagnosticsFileName;
+
+		bool _traceSQLEnabled;
+		bool _diagnosticsEnabled;
+
+		// Static: written by the static HandleSQLInformationMessage and read through the class name.
+		static string _SQLWarningInformation = "";
+		static bool _sqlExceptionThrown;
+		static bool _keepIntermediateTablesIfExceptionThrown;
+		static bool _keepIntermediateTablesAlways;
+
+		// Options file, looked for beside the program's exe.
+		private const string _optionFileName = "DigitalAnalyticsOptions.xml";
 
 		public AnalyticsDataProcess( string serverNameEA, string databaseNameEA, string serverNameAI, string databaseNameAI )
 		{

@@ -1,11 +1,5 @@
 using System;
-using System.Web.Services;
-using System.Web;
-using System.ComponentModel;
 using System.Data.SqlClient;
-using shDBI;
-using shCOMM;
-using coshWUTL;
 
 namespace da_DataProcessAPP
 {

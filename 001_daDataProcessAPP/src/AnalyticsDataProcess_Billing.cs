@@ -1,7 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using static coshUTL.ConsoleHelper;
-using static coshUTL.Sugar;
 
 namespace da_DataProcessAPP
 {

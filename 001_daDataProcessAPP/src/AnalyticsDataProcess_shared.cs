@@ -1,16 +1,4 @@
-using System.Windows.Forms;
 using DG.Utils;
-using System.Data.SqlClient;
-using da.Validation;
-using DG.Drivers.OLEDB;
-using DG.Drivers.ODBC;
-using Cryptography;
-using MT;
-using Utilities;
-using ReportUtils;
-using DataProvider;
-using DG.StdSolutions;
-using DG.StdSolutions.Admin;
 
 namespace da_DataProcessAPP
 {

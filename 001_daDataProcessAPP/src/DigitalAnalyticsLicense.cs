@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Web;
 using System.Xml;
 using DG.Environment;
 

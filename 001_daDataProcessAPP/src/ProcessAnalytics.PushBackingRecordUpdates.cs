@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using System.Linq;
 
-using Microsoft.Win32;
 
 using DG.Utils;
 

@@ -1,13 +1,6 @@
-using System;
-using System.Text;
 using System.IO;
-using System.Web;
-using System.Security.Principal;
-using System.ComponentModel;
 using System.Xml;
 using System.Xml.Serialization;
-using System.Xml.Schema;
-using System.Xml.XPath;
 
 namespace DAXML
 {
