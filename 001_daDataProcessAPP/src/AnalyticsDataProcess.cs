@@ -8,7 +8,6 @@ using System.Text;
 
 using DG.DB;
 using DG.Resources;
-using DG.Lang;
 using DG.Utils;
 using DG.Environment;
 

@@ -236,14 +236,14 @@ namespace da_DataProcessAPP
 					}
 					else
 					{
-						System.Windows.Forms.MessageBox.Show("Login failed: Invalid user name or password!", System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+						DisplayorRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
 					}
 
 					DG.DB.Connection.CloseResults(oResults);
 				}
 				else
 				{
-					System.Windows.Forms.MessageBox.Show("Login failed: Invalid user name or password!", System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+					DisplayorRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
 				}
 			}
 			catch
