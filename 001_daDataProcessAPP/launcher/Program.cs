@@ -108,8 +108,6 @@ namespace da_DataProcess
             DG.Environment.Common.Company = profile.Company;
             DG.Environment.Common.AppUserName = profile.CurrentUser;
             DG.Environment.Common.AppPassword = _password;
-            DG.Environment.Common.ExecutingAppName = "da_DataProcess";
-            DG.Environment.Common.ExecutingAppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             DG.Environment.Common.ApplicationID = 1;
 
             DGClient.Instance.CreateConnectionInstance(1, profile.DGServer, profile.DGServerPort, profile.SQLServer, profile.CurrentUser, profile.Company);
