@@ -20,12 +20,27 @@ namespace da.Tests
             return typeof(AnalyticsDataProcess).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).GetValue(o);
         }
 
+        // Runs in the domain of da_DataProcess.exe (see below): reads the options as the data
+        // process does and hands back what it set.
+        private static void ReadOptions()
+        {
+            // No SQL Server: an instance without its connections, as the options need none.
+            object adp = FormatterServices.GetUninitializedObject(typeof(AnalyticsDataProcess));
+            typeof(AnalyticsDataProcess).GetMethod("InitializeDataProcessOptions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adp, null);
+            foreach (string name in new[] { "_SQLTimeoutMultiplier", "_oldestDateTimeValue", "_latestDateTimeValue", "_regularTimeoutInSeconds",
+                                            "_hugeTimeoutInSeconds", "_diagnosticsEnabled", "_keepIntermediateTablesIfExceptionThrown", "_keepIntermediateTablesAlways" })
+                AppDomain.CurrentDomain.SetData(name, Field(adp, name));
+        }
+
         [Fact]
         public void OptionsFileBesideTheExeIsReadIntoTheProcessSettings()
         {
-            string optionFile = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "DigitalAnalyticsOptions.xml");
-            string shipped = File.Exists(optionFile) ? File.ReadAllText(optionFile) : null;
-            File.WriteAllText(optionFile, "<DigitalAnalytics><Options>" +
+            // The program's folder, with its own options file.
+            string folder = Path.Combine(Path.GetTempPath(), "da_dp_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
+                File.Copy(f, Path.Combine(folder, Path.GetFileName(f)));
+            File.WriteAllText(Path.Combine(folder, "DigitalAnalyticsOptions.xml"), "<DigitalAnalytics><Options>" +
                 "<SQLCommandTimeOutMultiplier>2.5</SQLCommandTimeOutMultiplier>" +
                 "<OldestCutoffDateTime>2024-01-31 10:00</OldestCutoffDateTime>" +
                 "<ProcessingCutoffDateTime>bad</ProcessingCutoffDateTime>" +
@@ -33,26 +48,30 @@ namespace da.Tests
                 "<DiagnosticsFileName>NONE</DiagnosticsFileName>" +
                 "<KeepIntermediateTablesIfExceptionThrown>no</KeepIntermediateTablesIfExceptionThrown>" +
                 "<KeepIntermediateTablesAlways>Yes</KeepIntermediateTablesAlways></Options></DigitalAnalytics>");
+            AppDomain program = AppDomain.CreateDomain("da_DataProcess", null, new AppDomainSetup { ApplicationBase = folder });
+            string previous = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(folder, "evlog"));
             try
             {
-                // No SQL Server: an instance without its connections, as the options need none.
-                object adp = FormatterServices.GetUninitializedObject(typeof(AnalyticsDataProcess));
+                // The program starts (and stops at its arguments), so its exe is the entry assembly.
+                program.ExecuteAssembly(Path.Combine(folder, "da_DataProcess.exe"), new[] { "--xx:1" });
                 DateTime before = DateTime.Now;
-                typeof(AnalyticsDataProcess).GetMethod("InitializeDataProcessOptions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adp, null);
+                program.DoCallBack(ReadOptions);
 
-                Assert.Equal(2.5m, Field(adp, "_SQLTimeoutMultiplier"));
-                Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0), Field(adp, "_oldestDateTimeValue"));
-                Assert.True((DateTime)Field(adp, "_latestDateTimeValue") >= before);   // unreadable: now
-                Assert.Equal(600, Field(adp, "_regularTimeoutInSeconds"));
-                Assert.Equal(3600, Field(adp, "_hugeTimeoutInSeconds"));
-                Assert.False((bool)Field(adp, "_diagnosticsEnabled"));
-                Assert.False((bool)Field(null, "_keepIntermediateTablesIfExceptionThrown"));
-                Assert.True((bool)Field(null, "_keepIntermediateTablesAlways"));
+                Assert.Equal(2.5m, program.GetData("_SQLTimeoutMultiplier"));
+                Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0), program.GetData("_oldestDateTimeValue"));
+                Assert.True((DateTime)program.GetData("_latestDateTimeValue") >= before);   // unreadable: now
+                Assert.Equal(600, program.GetData("_regularTimeoutInSeconds"));
+                Assert.Equal(3600, program.GetData("_hugeTimeoutInSeconds"));
+                Assert.Equal(false, program.GetData("_diagnosticsEnabled"));
+                Assert.Equal(false, program.GetData("_keepIntermediateTablesIfExceptionThrown"));
+                Assert.Equal(true, program.GetData("_keepIntermediateTablesAlways"));
             }
             finally
             {
-                if (shipped != null) File.WriteAllText(optionFile, shipped); else File.Delete(optionFile);
-                typeof(AnalyticsDataProcess).GetField("_keepIntermediateTablesAlways", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", previous);
+                AppDomain.Unload(program);
+                Directory.Delete(folder, true);
             }
         }
 
@@ -99,7 +118,7 @@ namespace da.Tests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            string dgServer = Path.Combine(Path.GetDirectoryName(typeof(DataProcessTests).Assembly.Location), "DGServer.exe");
+            string dgServer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DGServer.exe");
             Process server = Process.Start(new ProcessStartInfo("mono", "\"" + dgServer + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
@@ -112,11 +131,11 @@ namespace da.Tests
                     .GetField("_oProfile", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).ProfileName);
                 Assert.Equal("ABC", DG.Environment.Common.Company);
                 Assert.Equal("bob", DG.Environment.Common.AppUserName);
-                Assert.Contains(entries, e => e.Contains("Unable to connect to sql server..."));
+                Assert.True(entries.Any(e => e.Contains("Unable to connect to sql server...")), string.Join("|", entries));
             }
             finally
             {
-                server.Kill();
+                if (!server.HasExited) server.Kill();
             }
         }
 
