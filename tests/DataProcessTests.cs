@@ -105,6 +105,11 @@ namespace da.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", previous);
+                // Main2 hooks ErrForm's message boxes to the static relays; the process would end here.
+                DG.Utils.ErrMod.Error -= DG.Utils.UI.ErrForm.ErrMod_Error;
+                DG.Utils.ErrMod.MessageRelay -= DG.Utils.UI.ErrForm.ErrMod_MessageRelay;
+                DG.Utils.ErrMod.QuestionRelay -= DG.Utils.UI.ErrForm.ErrMod_QuestionRelay;
+                DG.Controls.DGControlErrors.Errors -= DG.Utils.UI.ErrForm.DGControlErrors_Errors;
             }
             return Directory.Exists(folder)
                 ? Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(File.ReadAllText).ToArray()
