@@ -134,7 +134,7 @@ CREATE TABLE dbo.ardCustomers (
 );
 
 CREATE TABLE dbo.ardCustTransDetails (
-    RowID                       INT NULL,
+    RowID                       INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ActualMeterClicks           DECIMAL(19,4) NULL,
     Amount                      DECIMAL(19,4) NULL,
     BaseAndOverageMeterClicks   DECIMAL(19,4) NULL,
@@ -144,6 +144,7 @@ CREATE TABLE dbo.ardCustTransDetails (
     ContractID                  INT NULL,
     Cost                        DECIMAL(19,4) NULL,
     CustomerID                  INT NULL,
+    [Date]                      DATETIME NULL,
     [Description]               VARCHAR(255) NULL,
     DetailID1                   INT NULL,
     DetailID2                   INT NULL,
@@ -164,6 +165,7 @@ CREATE TABLE dbo.ardCustTransDetails (
     OverrideOutCost             BIT NULL,
     ParentCustomerID            INT NULL,
     ParentItemID                INT NULL,
+    Period                      INT NULL,
     Quantity                    DECIMAL(19,4) NULL,
     ShipToID                    INT NULL,
     TransactionTypeID           INT NULL,
