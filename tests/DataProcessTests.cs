@@ -3,8 +3,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Xunit;
@@ -119,10 +117,7 @@ namespace da.Tests
         [Fact]
         public void ServiceCommandLineRunsTheConnectionTestUpToSqlServer()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = ConfigureTests.FreePort();
             string dgServer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DGServer.exe");
             Process server = Process.Start(new ProcessStartInfo("mono", "\"" + dgServer + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
             try
