@@ -134,6 +134,12 @@ namespace da.Tests
             Assert.Equal("--dgs:dg --sqs:sq --db:CoABC --u:bob", node.GetAttribute("CmdLine"));
             Assert.Equal("7", node.GetAttribute("ExecutionFrequencyDays"));
             Assert.Equal("ABC", new ConfigFileEntry(node).CompanyID);
+
+            // A line whose time alone is edited (frmDataProcessSettings' time picker) is written.
+            ConfigFileEntry timeOnly = new ConfigFileEntry(node);
+            timeOnly.TimeOfDay = new DateTime(2000, 1, 1, 3, 30, 0);
+            Assert.True(timeOnly.UpdateToConfiguration(doc, doc.DocumentElement));
+            Assert.Equal("03:30:00", node.GetAttribute("ExecutionTime"));
         }
 
         [Fact]

@@ -119,7 +119,7 @@ namespace da.Tests
         {
             int port = ConfigureTests.FreePort();
             string dgServer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DGServer.exe");
-            Process server = Process.Start(new ProcessStartInfo("mono", "\"" + dgServer + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            Process server = Process.Start(new ProcessStartInfo("mono", "\"" + dgServer + "\" " + port + " execValue readValue") { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
                 server.StandardOutput.ReadLine();   // listening
@@ -131,6 +131,10 @@ namespace da.Tests
                     .GetField("_oProfile", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).ProfileName);
                 Assert.Equal("ABC", DG.Environment.Common.Company);
                 Assert.Equal("bob", DG.Environment.Common.AppUserName);
+                // The run takes the execution login, with the value the DG server hands out.
+                Assert.Equal(DG.Environment.Common.DEFAULTSQLEXECUSERNAME, DG.Environment.Common.SqlUserName);
+                Assert.Equal("execValue", DG.Environment.Common.SqlPassword);
+                Assert.Null(DG.Utils.Net.DGClient.Instance.Connection);   // released after Main2
                 Assert.True(entries.Any(e => e.Contains("Unable to connect to sql server...")), string.Join("|", entries));
             }
             finally

@@ -66,6 +66,9 @@ namespace da_DataProcess
                 rslv.Init("");
 
                 da_DataProcessAPP.Startup.Main2(_oProfile, fromCommandLine, LoadIcon());
+
+                // Main2 has closed its SQL connections; the DG server connection is released here.
+                da_DataProcessAPP.Startup.Disconnect();
             }
             catch (Exception ex)
             {
@@ -96,13 +99,12 @@ namespace da_DataProcess
 
         /// <summary>
         /// Sets what Startup's ConnectToSystem and ValidateUserLogin read, then contacts the DG
-        /// server as da_Configure does.
+        /// server as da_Configure does. The SQL login is the execution login that configuring
+        /// analytics creates, with the execution value the DG server hands out.
         /// </summary>
         private static bool PerformInitialConnection(clsLogonProfile profile, bool fromCommandLine)
         {
             DG.Environment.Common.SqlServerName = profile.SQLServer;
-            DG.Environment.Common.SqlUserName = "UseWA";
-            DG.Environment.Common.SqlPassword = "";
             DG.Environment.Common.DGServer = profile.DGServer;
             DG.Environment.Common.DGServerPort = profile.DGServerPort;
             DG.Environment.Common.Company = profile.Company;
@@ -116,6 +118,11 @@ namespace da_DataProcess
 
             if (DGClient.Instance.Connection.Hello(ref allowMultiple))
             {
+                string execInfo = "";
+                string readInfo = "";
+                DGClient.Instance.Connection.GetInfo(ref execInfo, ref readInfo);
+                DG.Environment.Common.SqlUserName = DG.Environment.Common.DEFAULTSQLEXECUSERNAME;
+                DG.Environment.Common.SqlPassword = execInfo;
                 return true;
             }
 

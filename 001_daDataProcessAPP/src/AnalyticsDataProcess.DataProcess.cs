@@ -51,12 +51,12 @@ namespace da_DataProcessAPP
                     else
                     {
                         DeleteAnalyticsData();
+                        // SQL Server's DATETIME holds nothing older than this.
+                        _oldestDateTimeValue = System.Data.SqlTypes.SqlDateTime.MinValue.Value;
                     }
                 }
 
                 AnalyticsProcessSetup(progress, _oldestDateTimeValue, _latestDateTimeValue);
-
-                PushStandardTableUpdates(progress);
 
                 // The interval names are regenerated in full, like the interval periods.
                 ExecuteNonQuery("DELETE FROM gldIntervalNames", true, _regularTimeoutInSeconds);
@@ -67,6 +67,8 @@ namespace da_DataProcessAPP
                 ClassifyGLRecords(progress);
 
                 RefreshLinkagesInAnalytics(progress);
+                // Built from the customer transactions that RefreshAnalyticsData adds.
+                PushStandardTableUpdates(progress);
                 RefreshAnalyticsSummaryData(progress);
                 RefreshAnalyticsDistributionSummaries(progress);
 
@@ -105,8 +107,8 @@ namespace da_DataProcessAPP
         /// <summary>
         /// Adds the invoice details of the invoices in this window (AI_InvoiceIDs, filled by
         /// AnalyticsProcessSetup) that are not yet in ardCustTransDetails, with one distribution
-        /// per detail in the invoice period. RefreshCustomerTransactionInfo then sets their costs
-        /// and financial classes.
+        /// per detail in the invoice period. RefreshCustomerTransactionInfo then sets their out
+        /// costs and financial classes.
         /// </summary>
         private void AddNewCustomerTransactions(IProgressIndicator progress, DateTime oldestCutOff, DateTime latestCutOff)
         {
@@ -130,7 +132,8 @@ namespace da_DataProcessAPP
                     + "       fd.EquipmentID," + Environment.NewLine
                     + "       fd.ContractID," + Environment.NewLine
                     + "       fd.BillAmount * CASE WHEN fdb.FulFillDetailBinID IS NULL OR fd.BillQuantity = 0 THEN 1.0 ELSE fdb.Quantity / fd.BillQuantity END AS Amount," + Environment.NewLine
-                    + "       ISNULL(fdb.OutCostExtended, fd.OutCostExtended) AS Cost" + Environment.NewLine
+                    + "       ISNULL(fdb.Cost, fd.Cost) AS Cost," + Environment.NewLine
+                    + "       ISNULL(fdb.Quantity, fd.BillQuantity) AS Quantity" + Environment.NewLine
                     + "INTO   dbo.AI_FulfillDetailBins" + Environment.NewLine
                     + "FROM            SOFulfillDetails    fd" + Environment.NewLine
                     + "JOIN            SOFulfills          ff  ON ff.FulfillID = fd.FulfillID" + Environment.NewLine
@@ -140,7 +143,9 @@ namespace da_DataProcessAPP
                     + "WHERE  fd.BillQuantity <> 0", this._Connection);
                 ExecuteNonQuery(sqlCOM, _regularTimeoutInSeconds);
 
-                // Service materials, one row per report material bin where there are bins.
+                // Service materials, one row per report material bin where there are bins. Service
+                // lines carry the opposite sign on a credit memo, and their cost is the Cost, or
+                // the VoidCost on a credit memo, as in the materials cost of the GL sub details.
                 sqlCOM = new SqlCommand(""
                     + "SELECT rm.ReportID," + Environment.NewLine
                     + "       rm.DetailID," + Environment.NewLine
@@ -149,8 +154,9 @@ namespace da_DataProcessAPP
                     + "       rm.ItemID," + Environment.NewLine
                     + "       r.EquipmentID," + Environment.NewLine
                     + "       r.ContractID," + Environment.NewLine
-                    + "       rm.Amount," + Environment.NewLine
-                    + "       ISNULL(rmb.OutCostExtended, rm.OutCostExtended) AS Cost" + Environment.NewLine
+                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * rm.Amount * CASE WHEN rmb.ReportMaterialBinID IS NULL OR rm.Quantity = 0 THEN 1.0 ELSE rmb.Quantity / rm.Quantity END AS Amount," + Environment.NewLine
+                    + "       CASE WHEN i.Type = 'CM' THEN -ISNULL(rmb.VoidCost, rm.VoidCost) ELSE ISNULL(rmb.Cost, rm.Cost) END AS Cost," + Environment.NewLine
+                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * ISNULL(rmb.Quantity, rm.Quantity) AS Quantity" + Environment.NewLine
                     + "INTO   dbo.AI_ReportDetailBins" + Environment.NewLine
                     + "FROM            SCReports            r" + Environment.NewLine
                     + "JOIN            SCReportMaterials    rm  ON rm.ReportID = r.ReportID" + Environment.NewLine
@@ -167,7 +173,8 @@ namespace da_DataProcessAPP
                     + "       i.InvoiceID," + Environment.NewLine
                     + "       r.EquipmentID," + Environment.NewLine
                     + "       r.ContractID," + Environment.NewLine
-                    + "       d.Amount" + Environment.NewLine
+                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * d.Amount AS Amount," + Environment.NewLine
+                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * d.Cost AS Cost" + Environment.NewLine
                     + "INTO   dbo.AI_ReportLabors" + Environment.NewLine
                     + "FROM   SCReports      r" + Environment.NewLine
                     + "JOIN   SCReportLabors d  ON d.ReportID = r.ReportID" + Environment.NewLine
@@ -176,48 +183,48 @@ namespace da_DataProcessAPP
                 ExecuteNonQuery(sqlCOM, _regularTimeoutInSeconds);
 
                 // All details of the window's invoices: 1-3 items (other, parts, supplies), 4 labor,
-                // 7 miscellaneous, 8 contract base and 9 contract overage billing. Credit memos
-                // carry the opposite sign.
+                // 7 miscellaneous, 8 contract base and 9 contract overage billing, with the signs
+                // as the lines store them.
                 sqlCOM = new SqlCommand(""
                     + "SELECT i.InvoiceID, i.TransactionTypeID, i.Void, i.CustomerID, i.BillToID, ISNULL(i.LocationID, i.CustomerID) AS ShipToID," + Environment.NewLine
                     + "       i.Period, i.Date, x.DetailTypeID, x.FulfillID, x.DetailID1, x.DetailID2, x.DetailID3," + Environment.NewLine
                     + "       x.ItemID, x.EquipmentID, x.ContractID, x.MeterID," + Environment.NewLine
-                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * ISNULL(x.Amount, 0) AS Amount," + Environment.NewLine
-                    + "       CASE WHEN i.Type = 'CM' THEN -1 ELSE 1 END * ISNULL(x.Cost, 0) AS Cost," + Environment.NewLine
+                    + "       ISNULL(x.Amount, 0) AS Amount, ISNULL(x.Cost, 0) AS Cost, x.Quantity, x.Description," + Environment.NewLine
                     + "       x.ActualMeterClicks, x.BaseAndOverageMeterClicks, x.BaseMeterClicks, x.OverageMeterClicks, x.UnderageMeterClicks" + Environment.NewLine
                     + "INTO   dbo.AI_InvoicedDetails" + Environment.NewLine
                     + "FROM   ( SELECT f.InvoiceID, CASE ic.Type WHEN 'P' THEN 2 WHEN 'S' THEN 3 ELSE 1 END AS DetailTypeID," + Environment.NewLine
                     + "                f.FulfillID, f.DetailID AS DetailID1, NULL AS DetailID2, f.FulFillDetailBinID AS DetailID3," + Environment.NewLine
-                    + "                f.ItemID, f.EquipmentID, f.ContractID, NULL AS MeterID, f.Amount, f.Cost," + Environment.NewLine
+                    + "                f.ItemID, f.EquipmentID, f.ContractID, NULL AS MeterID, f.Amount, f.Cost, f.Quantity, ic.Description," + Environment.NewLine
                     + "                0 AS ActualMeterClicks, 0 AS BaseAndOverageMeterClicks, 0 AS BaseMeterClicks, 0 AS OverageMeterClicks, 0 AS UnderageMeterClicks" + Environment.NewLine
                     + "         FROM   AI_FulfillDetailBins f" + Environment.NewLine
                     + "         JOIN   ICItems ic ON ic.ItemID = f.ItemID" + Environment.NewLine
                     + "         UNION ALL" + Environment.NewLine
                     + "         SELECT m.InvoiceID, CASE ic.Type WHEN 'P' THEN 2 WHEN 'S' THEN 3 ELSE 1 END," + Environment.NewLine
                     + "                NULL, m.ReportID, m.DetailID, m.ReportMaterialBinID," + Environment.NewLine
-                    + "                m.ItemID, m.EquipmentID, m.ContractID, NULL, m.Amount, m.Cost, 0, 0, 0, 0, 0" + Environment.NewLine
+                    + "                m.ItemID, m.EquipmentID, m.ContractID, NULL, m.Amount, m.Cost, m.Quantity, ic.Description, 0, 0, 0, 0, 0" + Environment.NewLine
                     + "         FROM   AI_ReportDetailBins m" + Environment.NewLine
                     + "         JOIN   ICItems ic ON ic.ItemID = m.ItemID" + Environment.NewLine
                     + "         UNION ALL" + Environment.NewLine
                     + "         SELECT l.InvoiceID, 4, NULL, l.ReportID, l.DetailID, NULL," + Environment.NewLine
-                    + "                NULL, l.EquipmentID, l.ContractID, NULL, l.Amount, 0, 0, 0, 0, 0, 0" + Environment.NewLine
+                    + "                NULL, l.EquipmentID, l.ContractID, NULL, l.Amount, l.Cost, NULL, NULL, 0, 0, 0, 0, 0" + Environment.NewLine
                     + "         FROM   AI_ReportLabors l" + Environment.NewLine
                     + "         UNION ALL" + Environment.NewLine
                     + "         SELECT d.InvoiceID, 7, NULL, d.InvoiceID, d.DetailID, NULL," + Environment.NewLine
-                    + "                NULL, NULL, NULL, NULL, d.Amount, 0, 0, 0, 0, 0, 0" + Environment.NewLine
+                    + "                NULL, NULL, NULL, NULL, d.Amount, d.Cost, NULL, NULL, 0, 0, 0, 0, 0" + Environment.NewLine
                     + "         FROM   ARInvoiceDetails d" + Environment.NewLine
                     + "         JOIN   AI_InvoiceIDs    ii ON ii.InvoiceID = d.InvoiceID" + Environment.NewLine
                     + "         UNION ALL" + Environment.NewLine
                     + "         SELECT b.InvoiceID, 8, NULL, b.ContractDetailID, b.RowID, NULL," + Environment.NewLine
-                    + "                be.ItemID, be.EquipmentID, b.ContractID, bm.MeterID, b.AllocatedAmount, 0," + Environment.NewLine
+                    + "                be.ItemID, be.EquipmentID, b.ContractID, bm.MeterID, b.AllocatedAmount, 0, NULL, cd.Description," + Environment.NewLine
                     + "                0, ISNULL(b.AllocatedCovCopies, 0), ISNULL(b.AllocatedCovCopies, 0), 0, 0" + Environment.NewLine
                     + "         FROM      AI_ContractBases    b" + Environment.NewLine
+                    + "         LEFT JOIN SCContractDetails   cd ON cd.ContractDetailID = b.ContractDetailID" + Environment.NewLine
                     + "         LEFT JOIN SCBillingEquipments be ON be.BillingEquipmentID = b.BillingEquipmentID" + Environment.NewLine
                     + "         LEFT JOIN SCBillingMeters     bm ON bm.BillingMeterID = b.BillingMeterID" + Environment.NewLine
                     + "         WHERE  b.AllocatedAmount <> 0" + Environment.NewLine
                     + "         UNION ALL" + Environment.NewLine
                     + "         SELECT o.InvoiceID, 9, NULL, o.ContractDetailID, o.RowID, NULL," + Environment.NewLine
-                    + "                be.ItemID, be.EquipmentID, cd.ContractID, bm.MeterID, o.AllocatedAmount, 0," + Environment.NewLine
+                    + "                be.ItemID, be.EquipmentID, cd.ContractID, bm.MeterID, o.AllocatedAmount, 0, NULL, cd.Description," + Environment.NewLine
                     + "                ISNULL(o.AllocatedCountedCopies, 0), ISNULL(o.AllocatedCoveredCopies, 0) + ISNULL(o.AllocatedCopies, 0), 0, ISNULL(o.AllocatedCopies, 0)," + Environment.NewLine
                     + "                CASE WHEN o.AllocatedCopies < 0 THEN -o.AllocatedCopies ELSE 0 END" + Environment.NewLine
                     + "         FROM      AI_ContractOverages o" + Environment.NewLine
@@ -235,11 +242,11 @@ namespace da_DataProcessAPP
                 sqlCOM = new SqlCommand(""
                     + "INSERT INTO " + AnalyticsReference + ".dbo.ardCustTransDetails (InvoiceID, TransactionTypeID, Void, CustomerID, ParentCustomerID, BillToID, ShipToID," + Environment.NewLine
                     + "                                             Period, Date, DetailTypeID, FulfillID, DetailID1, DetailID2, DetailID3," + Environment.NewLine
-                    + "                                             ItemID, ParentItemID, EquipmentID, ModelID, MakeID, ContractID, MeterID, Amount, Cost," + Environment.NewLine
+                    + "                                             ItemID, ParentItemID, EquipmentID, ModelID, MakeID, ContractID, MeterID, Amount, Cost, Quantity, Description," + Environment.NewLine
                     + "                                             ActualMeterClicks, BaseAndOverageMeterClicks, BaseMeterClicks, OverageMeterClicks, UnderageMeterClicks)" + Environment.NewLine
                     + "SELECT d.InvoiceID, d.TransactionTypeID, d.Void, d.CustomerID, c.ParentCustomerID, d.BillToID, d.ShipToID," + Environment.NewLine
                     + "       d.Period, d.Date, d.DetailTypeID, d.FulfillID, d.DetailID1, d.DetailID2, d.DetailID3," + Environment.NewLine
-                    + "       d.ItemID, ISNULL(e.ItemID, d.ItemID), d.EquipmentID, e.ModelID, m.MakeID, d.ContractID, d.MeterID, d.Amount, d.Cost," + Environment.NewLine
+                    + "       d.ItemID, ISNULL(e.ItemID, d.ItemID), d.EquipmentID, e.ModelID, m.MakeID, d.ContractID, d.MeterID, d.Amount, d.Cost, d.Quantity, LEFT(d.Description, 255)," + Environment.NewLine
                     + "       d.ActualMeterClicks, d.BaseAndOverageMeterClicks, d.BaseMeterClicks, d.OverageMeterClicks, d.UnderageMeterClicks" + Environment.NewLine
                     + "FROM            AI_InvoicedDetails d" + Environment.NewLine
                     + "LEFT OUTER JOIN " + AnalyticsReference + ".dbo.ardCustomers  c ON c.CustomerID = d.CustomerID" + Environment.NewLine

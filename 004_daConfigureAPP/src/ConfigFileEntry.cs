@@ -321,13 +321,11 @@ namespace da_ConfigureAPP
     /// </summary>
     public DateTime TimeOfDay
     {
-      // This setter does not set _isChanged. Changing only the time leaves the entry unwritten
-      // unless another property also changed.
       set 
       {
         // Convert into the ExecutionTime field.
         //
-        _executionTime = value.ToString("HH:mm:ss");
+        ExecutionTime = value.ToString("HH:mm:ss");
       }
       get 
       {

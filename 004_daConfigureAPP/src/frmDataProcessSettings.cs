@@ -143,7 +143,7 @@ namespace da_ConfigureAPP {
                     //verify not same entry, value keys is not matching (except to be deleted items)
                     if (_entry != item) {
                         // String == is an ordinal, case-sensitive match. The entry being edited
-                        // (same KeyID) and entries marked for deletion never count as clashes.
+                        // and entries marked for deletion never count as clashes.
                         if (txtEntryIdentifier.Text == item.KeyValue && item.IsToBeDeleted == false) {
                             DGMessagebox.Show(this,
                                 "The specified entry ID [" + txtEntryIdentifier.Text + "] is already being used by another entry!",

@@ -236,7 +236,7 @@ namespace da_ConfigureAPP
             txtEmailError.Text = _emailErrorsTo;
             txtEmailInfo.Text = _emailInfoTo;
             // Integer division drops the remainder, so 90500 ms shows as "90".
-            txtSleepSeconds.Text = (_sleepMilliseconds / 1000).ToString("N0");
+            txtSleepSeconds.Text = (_sleepMilliseconds / 1000).ToString();
 
             listDatabaseEntries.SmallImageList = _entryImageList;
 

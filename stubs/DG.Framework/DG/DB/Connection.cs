@@ -155,10 +155,20 @@ namespace DG.DB
 		}
 
 		/// <summary>Runs sql and keeps its first result set. True when it has at least one row;
-		/// rs is then on the first row.</summary>
+		/// rs is then on the first row. False, with no rows, when the query fails; GetLastError()
+		/// then says why.</summary>
 		public static bool GetResults(string sql, out Results rs)
 		{
-			return GetResults(sql, out rs, new SqlParameter[0]);
+			try
+			{
+				return GetResults(sql, out rs, new SqlParameter[0]);
+			}
+			catch (SqlException ex)
+			{
+				_lastError = ex.Message;
+				rs = new Results(null);
+				return false;
+			}
 		}
 
 		/// <summary>GetResults with the values the SQL names (@Name) given as parameters.</summary>

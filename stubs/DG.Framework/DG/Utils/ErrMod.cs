@@ -1,4 +1,4 @@
-// Stand-in for the maker's ErrMod (DG.Utils.ErrMod; 005 also names it through WinUtils.ExceptionHandling):
+// Stand-in for the maker's ErrMod (DG.Utils.ErrMod, as 001, 004 and 005 call it):
 // reports errors, messages and questions to the user. A program hooks the events to its own forms
 // (DG.Utils.UI.ErrForm); without a handler a plain MessageBox is shown.
 using System;
