@@ -561,7 +561,7 @@ JOIN   CBJournalReceiptDistributions rd ON r.JournalID = rd.JournalID
                                        AND r.DetailID = rd.DetailID
 JOIN   SHTransactionTypes            tt ON j.transactionTypeID = tt.TransactionTypeID
 WHERE  rd.BalanceSheetGroupID <> ISNULL(j.CashbookBalanceSheetGroupID, rd.BalanceSheetGroupID)
-AND    ISNULL(r.Amount,0.0) <> 0.0", _Connection);
+AND    ISNULL(rd.Amount,0.0) <> 0.0", _Connection);
             ExecuteNonQuery(command, _regularTimeoutInSeconds);
 
             // Type 12 posts +rd.Amount on InterCompanyGLID in the distribution's group. It has the
@@ -613,7 +613,7 @@ JOIN   CBJournalReceiptDistributions rd ON r.JournalID = rd.JournalID
                                        AND r.DetailID = rd.DetailID
 JOIN   SHTransactionTypes            tt ON j.transactionTypeID = tt.TransactionTypeID
 WHERE  rd.BalanceSheetGroupID <> ISNULL(j.CashbookBalanceSheetGroupID, rd.BalanceSheetGroupID)
-AND    ISNULL(r.Amount,0.0) <> 0.0", _Connection);
+AND    ISNULL(rd.Amount,0.0) <> 0.0", _Connection);
             ExecuteNonQuery(command, _regularTimeoutInSeconds);
         }
     }
