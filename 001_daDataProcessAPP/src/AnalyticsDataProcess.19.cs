@@ -89,7 +89,7 @@ SELECT r.UnappliedGLID,
        NULL AS ModelID,
        NULL AS ParentModelID,
        NULL AS EquipmentID,
-       -r.Unapplied AS Amount,
+       r.Unapplied AS Amount,
        r.TransactionTypeID,
        r.ReceiptNumber AS Reference,
        r.Date,
@@ -121,7 +121,7 @@ AND   r.SubType = ''", _Connection);
 
             // Only receipts with a nonzero Unapplied amount, a Type other than 'AD' and an empty
             // SubType get this line. A NULL SubType fails the = '' test, so such receipts are
-            // skipped. The amount is negated, matching the sign of the Type 1 cash line. Branch,
+            // skipped. The amount is not negated, so it takes the sign opposite the Type 1 cash line. Branch,
             // division and group come from the receipt header, not from a distribution.
             ExecuteNonQuery(cmd, _regularTimeoutInSeconds);
 
