@@ -152,7 +152,7 @@ JOIN   SCBillingContracts  bc ON bo.InvoiceID = bc.InvoiceID
                              AND bo.ContractDetailID = bc.ContractDetailID
 JOIN   SCContracts         sc ON bc.contractID = sc.ContractID
 JOIN   ARInvoices          i  ON bo.InvoiceID = i.InvoiceID
-WHERE    bc.TaxCodeID <> " + lf_Avalara.ToString();
+WHERE    be.TaxCodeID <> " + lf_Avalara.ToString();
       try {
         lf_Corrections = (int)ExecuteScalar(lkup_query);
         RecordInformationalText(String.Format("[SCBillingEquipments] records affected: {0}", lf_Corrections));
