@@ -170,14 +170,14 @@ namespace da_DataProcessAPP
                                     "JOIN AI_ICTransferIDs     ii ON t.TransferID = ii.TransferID" + Environment.NewLine +
                                     "JOIN ICTransferDetails    td ON t.TransferID = td.TransferID" + Environment.NewLine +
                                     "JOIN ICItems              i  ON td.ItemID = i.ItemID" + Environment.NewLine +
-                                    "JOIN ICTransferDetailBins db ON td.TransferID = db.TransferID" + Environment.NewLine +
+                                    "JOIN (SELECT DISTINCT TransferID, DetailID FROM ICTransferDetailBins) db ON td.TransferID = db.TransferID" + Environment.NewLine +
                                     "                            AND td.DetailID = db.DetailID" + Environment.NewLine +
                                     "JOIN SHTransactionTypes   tt ON tt.transactionTypeID = t.TransactionTypeID" + Environment.NewLine +
                                     "WHERE td.AdjAmount <> 0.0", _Connection);
             // Part 3 posted the adjustment amount to the detail's adjustment account, and it is
-            // the only pair besides Part 4 that carries BranchID and DivisionID. It joins bins but
-            // filters on the detail amount, so it writes one row for each bin row of a detail
-            // whose AdjAmount is not zero. ItemID is NULL here, so these rows cannot be traced
+            // the only pair besides Part 4 that carries BranchID and DivisionID. It joins the
+            // distinct detail keys of the bins, so it writes one row for each detail that has bins
+            // and whose AdjAmount is not zero. ItemID is NULL here, so these rows cannot be traced
             // back to an item.
             ExecuteNonQuery(Command, _regularTimeoutInSeconds);
 
@@ -275,7 +275,7 @@ namespace da_DataProcessAPP
                                    "JOIN AI_ICTransferIDs     ii ON t.TransferID = ii.TransferID" + Environment.NewLine +
                                    "JOIN ICTransferDetails    td ON t.TransferID = td.TransferID" + Environment.NewLine +
                                    "JOIN ICItems              i  ON td.ItemID = i.ItemID" + Environment.NewLine +
-                                   "JOIN ICTransferDetailBins db ON td.TransferID = db.TransferID" + Environment.NewLine +
+                                   "JOIN (SELECT DISTINCT TransferID, DetailID FROM ICTransferDetailBins) db ON td.TransferID = db.TransferID" + Environment.NewLine +
                                    "                            AND td.DetailID = db.DetailID" + Environment.NewLine +
                                    "JOIN SHTransactionTypes   tt ON tt.transactionTypeID = t.TransactionTypeID" + Environment.NewLine +
                                    "WHERE td.AssetCostOrBasisAmount <> 0.0", _Connection);
@@ -378,7 +378,7 @@ namespace da_DataProcessAPP
                                    "JOIN AI_ICTransferIDs     ii ON t.TransferID = ii.TransferID" + Environment.NewLine +
                                    "JOIN ICTransferDetails    td ON t.TransferID = td.TransferID" + Environment.NewLine +
                                    "JOIN ICItems              i  ON td.ItemID = i.ItemID" + Environment.NewLine +
-                                   "JOIN ICTransferDetailBins db ON td.TransferID = db.TransferID" + Environment.NewLine +
+                                   "JOIN (SELECT DISTINCT TransferID, DetailID FROM ICTransferDetailBins) db ON td.TransferID = db.TransferID" + Environment.NewLine +
                                    "                            AND td.DetailID = db.DetailID" + Environment.NewLine +
                                    "JOIN SHTransactionTypes   tt ON tt.transactionTypeID = t.TransactionTypeID" + Environment.NewLine +
                                    "WHERE td.AssetAccumDeprAmount <> 0.0", _Connection);
@@ -454,7 +454,7 @@ namespace da_DataProcessAPP
                                      "       NULL AS ModelID," + Environment.NewLine +
                                      "       NULL AS ParentModelID," + Environment.NewLine +
                                      "       NULL AS EquipmentID," + Environment.NewLine +
-                                     "       -td.Amount," + Environment.NewLine +
+                                     "       -db.Amount," + Environment.NewLine +
                                      "       t.TransactionTypeID," + Environment.NewLine +
                                      "       t.TransferNumber AS Reference," + Environment.NewLine +
                                      "       t.Date," + Environment.NewLine +
@@ -485,11 +485,11 @@ namespace da_DataProcessAPP
                                      "                            AND td.DetailID = db.DetailID" + Environment.NewLine +
                                      "JOIN SHTransactionTypes   tt ON tt.transactionTypeID = t.TransactionTypeID" + Environment.NewLine +
                                      "WHERE td.BalanceSheetGroupID <> db.BalanceSheetGroupID" + Environment.NewLine +
-                                     "AND   td.Amount <> 0.0", _Connection);
-            // Part 9 wrote the detail-side intercompany entry, -td.Amount, to the detail's
+                                     "AND   db.Amount <> 0.0", _Connection);
+            // Part 9 wrote the detail-side intercompany entry, -db.Amount, to the detail's
             // intercompany account. BalanceSheetGroupID is the detail's group and
             // InterCompanyBalanceSheetGroupID is the bin's group. A row is written only where the
-            // groups differ, once per such bin, and only if td.Amount is not zero.
+            // groups differ, once per such bin, and only if db.Amount is not zero.
             ExecuteNonQuery(Command, _regularTimeoutInSeconds);
 
             //PART--10 //IntercompanyAmount
