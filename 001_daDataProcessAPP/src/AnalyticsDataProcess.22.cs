@@ -575,6 +575,7 @@ namespace da_DataProcessAPP
                 "     )                  mb ON m.MfgID = mb.MfgID" + Environment.NewLine +
                 "JOIN SHTransactionTypes tt ON m.transactionTypeID = tt.TransactionTypeID" + Environment.NewLine +
                 "WHERE mb.BalanceSheetGroupID <> m.BalanceSheetGroupID" + Environment.NewLine +
+                "AND   m.Quantity <> 0" + Environment.NewLine +
                 "AND   mb.Amount <> 0.0", _Connection);
             // Intercompany cost allocation done. The remaining steps post asset amounts, with no
             // intercompany group.
