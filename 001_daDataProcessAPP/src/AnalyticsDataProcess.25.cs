@@ -265,6 +265,19 @@ namespace da_DataProcessAPP
             ExecuteNonQuery(sql, true, _regularTimeoutInSeconds);
 
             //Equipment
+            sql = "UPDATE dest " + Environment.NewLine +
+                  "SET Revenue = 0," + Environment.NewLine +
+                  "    Cost = 0," + Environment.NewLine +
+                  "    Margin = 0," + Environment.NewLine +
+                  "    MarginPercent = 0," + Environment.NewLine +
+                  "    ActualMeterClicks = NULL," + Environment.NewLine +
+                  "    BaseAndOverageMeterClicks = NULL," + Environment.NewLine +
+                  "    BaseMeterClicks = NULL," + Environment.NewLine +
+                  "    OverageMeterClicks = NULL," + Environment.NewLine +
+                  "    UnderageMeterClicks = NULL" + Environment.NewLine +
+                  "FROM scdEquipments dest";
+            ExecuteNonQuery(sql, true, _regularTimeoutInSeconds);
+
             sql = "UPDATE c" + Environment.NewLine +
                   "SET Revenue = der.Revenue," + Environment.NewLine +
                   "    Cost = der.Cost," + Environment.NewLine +
@@ -286,11 +299,26 @@ namespace da_DataProcessAPP
                   "              SUM(d.UnderageMeterClicks) AS UnderageMeterClicks" + Environment.NewLine +
                   "       FROM ardCustTransDetails d" + Environment.NewLine +
                   "       GROUP BY d.EquipmentID) der ON der.EquipmentID = c.EquipmentID";
-            // Unlike contracts and customers, equipment totals are not reset first. Equipment with
-            // no detail rows is not matched by the join.
+            // Like contracts and customers, equipment totals are reset first. Equipment with
+            // no detail rows is not matched by the join and keeps the reset values.
             ExecuteNonQuery(sql, true, _regularTimeoutInSeconds);
 
             //Models
+            sql = "UPDATE dest " + Environment.NewLine +
+                  "SET Revenue = 0," + Environment.NewLine +
+                  "    Cost = 0," + Environment.NewLine +
+                  "    Margin = 0," + Environment.NewLine +
+                  "    MarginPercent = 0," + Environment.NewLine +
+                  "    ActualMeterClicks = NULL," + Environment.NewLine +
+                  "    BaseAndOverageMeterClicks = NULL," + Environment.NewLine +
+                  "    BaseMeterClicks = NULL," + Environment.NewLine +
+                  "    OverageMeterClicks = NULL," + Environment.NewLine +
+                  "    UnderageMeterClicks = NULL" + Environment.NewLine +
+                  "FROM icdModels dest";
+            // Models are reset too: RefreshLinkagesInAnalytics can move every detail of a model to
+            // another one.
+            ExecuteNonQuery(sql, true, _regularTimeoutInSeconds);
+
             sql = "UPDATE c" + Environment.NewLine +
                   "SET    Revenue = der.Revenue," + Environment.NewLine +
                   "       Cost = der.Cost," + Environment.NewLine +
