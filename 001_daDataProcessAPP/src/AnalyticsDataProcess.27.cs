@@ -98,19 +98,16 @@ namespace da_DataProcessAPP
                                  "    DECLARE @MeterActual DECIMAL(18,4);" + Environment.NewLine + Environment.NewLine +
                                  "    SELECT @MeterActualMeters = COALESCE(@MeterActualMeters + ', ', '') + mt.MeterType," + Environment.NewLine +
                                  "           @MeterActual = ISNULL(@MeterActual,0) + mr.Actual" + Environment.NewLine +
-                                 "    FROM   MTMeterReadings                                  mr" + Environment.NewLine +
-                                 "    JOIN   " + AnalyticsReference + ".dbo.scdServiceCallMetrics cex ON cex.MeterReadingGroupID = mr.MeterReadingGroupID" + Environment.NewLine +
+                                 "    FROM   AI_MeterReadings                                 mr" + Environment.NewLine +
                                  "    JOIN   MTMeters                                         m   ON m.MeterID = mr.MeterID" + Environment.NewLine +
                                  "    JOIN   MTMeterTypes                                     mt ON mt.MeterTypeID = m.MeterTypeID" + Environment.NewLine +
-                                 "    WHERE  cex.CallID = @CallID" + Environment.NewLine +
+                                 "    WHERE  mr.CallID = @CallID" + Environment.NewLine +
                                  "    AND    mt.MeterTypeCategoryID = @MeterTypeCategoryID" + Environment.NewLine +
-                                 "    AND    mr.IsValid = 1" + Environment.NewLine +
-                                 "    AND    mr.Actual IS NOT NULL" + Environment.NewLine +
-                                 "    AND    mr.WasRequired = 1;" + Environment.NewLine + Environment.NewLine +
+                                 "    AND    mr.Actual IS NOT NULL;" + Environment.NewLine + Environment.NewLine +
                                  "    RETURN CONVERT(VARCHAR(20), @MeterActual) + ':'+@MeterActualMeters;" + Environment.NewLine +
                                  "END", _Connection);
             // Returns "total:types" for one call and one meter category. It sums Actual over
-            // valid, required, non-null readings and lists their meter types with ", ". For
+            // the call's non-null real and estimated readings in AI_MeterReadings and lists their meter types with ", ". For
             // example, readings 120 and 30 on types A and B give "150.0000:A, B". With no matching
             // rows, @MeterActual stays NULL and the concatenated result is NULL.
             ExecuteNonQuery(SQL, 30);
@@ -146,6 +143,7 @@ namespace da_DataProcessAPP
                                  "             GROUP By mr.CallID" + Environment.NewLine +
                                  "             HAVING COUNT(mr.CallID) = 1" + Environment.NewLine +
                                  "           )                                                 der ON der.CallID = mr.CallID;" + Environment.NewLine + Environment.NewLine +
+                                 "	DELETE FROM AI_SCMTemp;" + Environment.NewLine + Environment.NewLine +
                                  "	INSERT INTO AI_SCMTemp" + Environment.NewLine +
                                  "	SELECT mr.CallID," + Environment.NewLine +
                                  "	       MeterActualString = dbo.fn_AI_GetMeterActualtotal(mr.CallID,mt.MeterTypeCategoryID)" + Environment.NewLine +
