@@ -171,8 +171,8 @@ namespace da_DataProcessAPP
                                        "       e.ModelID," + Environment.NewLine +
                                        "       " + processDateWrapped + " AS ProcessDate," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) < 0               THEN 1 ELSE 0 END) AS AgeMonths_NA," + Environment.NewLine +
-                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 0  AND 13 THEN 1 ELSE 0 END) AS AgeMonths_1_12," + Environment.NewLine +
-                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 14 AND 24 THEN 1 ELSE 0 END) AS AgeMonths_13_24," + Environment.NewLine +
+                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 0  AND 12 THEN 1 ELSE 0 END) AS AgeMonths_1_12," + Environment.NewLine +
+                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 13 AND 24 THEN 1 ELSE 0 END) AS AgeMonths_13_24," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 25 AND 36 THEN 1 ELSE 0 END) AS AgeMonths_25_36," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 37 AND 48 THEN 1 ELSE 0 END) AS AgeMonths_37_48," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 49 AND 60 THEN 1 ELSE 0 END) AS AgeMonths_49_60," + Environment.NewLine +
@@ -224,7 +224,7 @@ namespace da_DataProcessAPP
                                        "       c.CustomerID," + Environment.NewLine +
                                        "       " + processDateWrapped + " AS ProcessDate," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) < 0               THEN 1 ELSE 0 END) AS AgeMonths_NA," + Environment.NewLine +
-                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 0  AND 13 THEN 1 ELSE 0 END) AS Installed_1_12," + Environment.NewLine +
+                                       "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 0  AND 12 THEN 1 ELSE 0 END) AS Installed_1_12," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 13 AND 24 THEN 1 ELSE 0 END) AS Installed_13_24," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 25 AND 36 THEN 1 ELSE 0 END) AS Installed_25_36," + Environment.NewLine +
                                        "       SUM(CASE WHEN  ISNULL(DATEDIFF(MONTH,e.InstallDate,GetDate()),-1) BETWEEN 37 AND 48 THEN 1 ELSE 0 END) AS Installed_37_48," + Environment.NewLine +
