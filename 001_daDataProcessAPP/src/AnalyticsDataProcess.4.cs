@@ -348,9 +348,10 @@ namespace da_DataProcessAPP
         create = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_MergeColumns]') AND type=N'U') DROP TABLE dbo.AI_MergeColumns", _ConnectionDA, txn);
         // The work table may still exist if the failure came before the DROP above, hence the
         // existence test.
-        ExecuteNonQuery(create, _regularTimeoutInSeconds);
+        ExecuteNonQuery(create, _regularTimeoutInSeconds, false);
         // abort txn
-        txn.Rollback("ItemBacking");
+        if (txn.Connection != null)
+          txn.Rollback("ItemBacking");
         // The REBUILD runs without the transaction, on the state that was restored by the
         // rollback. If it fails, both errors are reported together.
         create = new SqlCommand("ALTER INDEX UDX_icdItems_Item ON icdItems REBUILD", _ConnectionDA);
