@@ -153,12 +153,13 @@ namespace da_DataProcessAPP {
                 ExecuteNonQuery(scmd, _regularTimeoutInSeconds);
 
                 // SELECT INTO creates AI_DetailsRollup. The statement fails if that table already
-                // exists, so it must not be present when this step starts. It is dropped only
-                // after the update below succeeds.
-                scmd = new SqlCommand("SELECT ContractID," + Environment.NewLine +
+                // exists, so a copy left behind by an earlier failed run is dropped first. It is
+                // dropped again after the update below succeeds.
+                scmd = new SqlCommand("IF OBJECT_ID('AI_DetailsRollup', 'U') IS NOT NULL DROP TABLE AI_DetailsRollup;" + Environment.NewLine +
+                                        "SELECT ContractID," + Environment.NewLine +
                                         "\t   ISNULL(EquipmentID, 0) AS EquipmentID," + Environment.NewLine +
                                         "\t   ISNULL(ParentItemID, 0) AS ParentItemID," + Environment.NewLine +
-                                        "\t   ShipToID AS LocationID," + Environment.NewLine +
+                                        "\t   ISNULL(ShipToID, 0) AS LocationID," + Environment.NewLine +
                                         "\t   SUM(Amount) AS Revenue," + Environment.NewLine +
                                         "\t   SUM(Cost) AS Cost," + Environment.NewLine +
                                         "\t   SUM(ActualMeterClicks)[ActualMeterClicks]," + Environment.NewLine +
@@ -210,7 +211,7 @@ namespace da_DataProcessAPP {
                                         "JOIN   ( SELECT ContractID," + Environment.NewLine +
                                         "                ISNULL(EquipmentID, 0) AS EquipmentID," + Environment.NewLine +
                                         "                ISNULL(ParentItemID, 0) AS ParentItemID," + Environment.NewLine +
-                                        "                ShipToID AS LocationID," + Environment.NewLine +
+                                        "                ISNULL(ShipToID, 0) AS LocationID," + Environment.NewLine +
                                         "                SUM(Cost) AS SuppliesCost" + Environment.NewLine +
                                         "         FROM   ardCustTransDetails" + Environment.NewLine +
                                         "         WHERE DetailTypeID = 3" + Environment.NewLine +
@@ -229,7 +230,7 @@ namespace da_DataProcessAPP {
                                         "JOIN   ( SELECT ContractID," + Environment.NewLine +
                                         "                ISNULL(EquipmentID, 0) AS EquipmentID, " + Environment.NewLine +
                                         "                ISNULL(ParentItemID, 0) AS ParentItemID," + Environment.NewLine +
-                                        "                ShipToID AS LocationID," + Environment.NewLine +
+                                        "                ISNULL(ShipToID, 0) AS LocationID," + Environment.NewLine +
                                         "                SUM(Cost) AS PartsCost" + Environment.NewLine +
                                         "         FROM   ardCustTransDetails" + Environment.NewLine +
                                         "         WHERE  DetailTypeID = 2" + Environment.NewLine +
@@ -246,7 +247,7 @@ namespace da_DataProcessAPP {
                                         "JOIN   ( SELECT ContractID," + Environment.NewLine +
                                         "                ISNULL(EquipmentID, 0) AS EquipmentID, " + Environment.NewLine +
                                         "                ISNULL(ParentItemID, 0) AS ParentItemID," + Environment.NewLine +
-                                        "                ShipToID AS LocationID," + Environment.NewLine +
+                                        "                ISNULL(ShipToID, 0) AS LocationID," + Environment.NewLine +
                                         "                SUM(Cost) AS LaborCost" + Environment.NewLine +
                                         "         FROM   ardCustTransDetails" + Environment.NewLine +
                                         "         WHERE  DetailTypeID IN (4,8,9)" + Environment.NewLine +
@@ -263,7 +264,7 @@ namespace da_DataProcessAPP {
                                         "JOIN   ( SELECT ContractID," + Environment.NewLine +
                                         "                ISNULL(EquipmentID, 0) AS EquipmentID, " + Environment.NewLine +
                                         "                ISNULL(ParentItemID, 0) AS ParentItemID," + Environment.NewLine +
-                                        "                ShipToID AS LocationID," + Environment.NewLine +
+                                        "                ISNULL(ShipToID, 0) AS LocationID," + Environment.NewLine +
                                         "                SUM(Cost) AS OtherCost" + Environment.NewLine +
                                         "         FROM   ardCustTransDetails" + Environment.NewLine +
                                         "         WHERE DetailTypeID IN (1,7,10)" + Environment.NewLine +
