@@ -50,7 +50,7 @@ namespace da_DataProcessAPP
 
 		/// <summary>
 		/// The prefix always ends in ".dbo." so that callers can append an object name directly.
-		/// When the servers differ, the bracketed name comes from _serverNameDA, not _serverNameEA.
+		/// When the servers differ, the bracketed name comes from _serverNameEA, not _serverNameDA.
 		/// </summary>
 		private string eautomateReference
 		{
@@ -60,7 +60,7 @@ namespace da_DataProcessAPP
 
 				if(_serverNameDA != _serverNameEA)
 				{
-					refToEAutomate = "[" + _serverNameDA + "]." + _databaseNameEA + ".dbo.";
+					refToEAutomate = "[" + _serverNameEA + "]." + _databaseNameEA + ".dbo.";
 				}
 				return refToEAutomate;
 			}
@@ -874,7 +874,7 @@ namespace da_DataProcessAPP
 				RecordSQLInformational();
 				if( _determineRecordsAffected )
 				{
-					SqlCommand cmdAffected = new SqlCommand( "SELECT @@ROWCOUNT", cmd.Connection );
+					SqlCommand cmdAffected = new SqlCommand( "SELECT @@ROWCOUNT", cmd.Connection, cmd.Transaction );
 					_recordsAffected = (int)cmdAffected.ExecuteScalar();
 				}
 			}
