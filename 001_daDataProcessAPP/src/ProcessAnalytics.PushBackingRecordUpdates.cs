@@ -176,6 +176,7 @@ namespace da_DataProcessAPP {
                                          "FROM   " + AnalyticsReference + ".dbo.apdVendors a" + Environment.NewLine +
                                          "JOIN   APVendors e ON a.VendorID=e.VendorID" + Environment.NewLine +
                                          "WHERE  (   a.VendorNumber <> e.VendorNumber" + Environment.NewLine +
+                                         "        OR a.VendorName <> e.VendorName" + Environment.NewLine +
                                          "        OR a.Address <> e.Address" + Environment.NewLine +
                                          "        OR a.City <> e.City" + Environment.NewLine +
                                          "        OR a.State <> e.State" + Environment.NewLine +
@@ -233,11 +234,12 @@ namespace da_DataProcessAPP {
                                          "        OR a.Active <> e.Active )", _Connection);
                 ExecuteNonQuery(command,_regularTimeoutInSeconds);
 
-                // Active is compared here but is not in the SET list.
+                // Active is compared here and copied in the SET list.
                 command = new SqlCommand("UPDATE a" + Environment.NewLine +
                                          "SET    a.DivisionNumber=e.DivisionNumber," + Environment.NewLine +
                                          "       a.DivisionName=e.DivisionName," + Environment.NewLine +
-                                         "       a.IsMainDivision=e.IsMainDivision" + Environment.NewLine +
+                                         "       a.IsMainDivision=e.IsMainDivision," + Environment.NewLine +
+                                         "       a.Active=e.Active" + Environment.NewLine +
                                          "FROM   " + AnalyticsReference + ".dbo.gldDivisions a" + Environment.NewLine +
                                          "JOIN   GLDivisions e ON e.DivisionID=a.DivisionID" + Environment.NewLine +
                                          "WHERE  (   a.DivisionNumber <> e.DivisionNumber" + Environment.NewLine +
@@ -425,7 +427,7 @@ namespace da_DataProcessAPP {
                                          "       a.LastUpdate = e.LastUpdate" + Environment.NewLine +
                                          "FROM            " + AnalyticsReference + ".dbo.ardCustomers a" + Environment.NewLine +
                                          "JOIN            ARCustomers           e  ON a.CustomerID = e.CustomerID" + Environment.NewLine +
-                                         "JOIN            WebARCustomerFeatures en ON e.CustomerID = en.CustomerID" + Environment.NewLine +
+                                         "LEFT OUTER JOIN WebARCustomerFeatures en ON e.CustomerID = en.CustomerID" + Environment.NewLine +
                                          "LEFT OUTER JOIN ARCustomerTypes       t  ON e.CustomerTypeID=t.CustomerTypeID" + Environment.NewLine +
                                          "LEFT OUTER JOIN ARCustomers           p  ON e.LocationID=p.CustomerID" + Environment.NewLine +
                                          "LEFT OUTER JOIN ( SELECT CustomerID," + Environment.NewLine +
