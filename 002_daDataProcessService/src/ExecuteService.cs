@@ -389,19 +389,20 @@ namespace da_DataProcessService
 
         /// <summary>
         /// A time-only string parses to today's date at that time, e.g. "2:00 AM" gives today
-        /// 02:00:00. The first parse uses the current culture and throws on bad input before the
-        /// en-US parse is tried. Called on every cycle.
+        /// 02:00:00. A string ending in AM or PM parses with en-US, anything else with the
+        /// current culture. Called on every cycle.
         /// </summary>
         private DateTime ActualExecutionTime(string executionTime)
         {
-            var er = DateTime.Parse(executionTime);
-            if (executionTime
-                .ToLower().Trim()
-                .EndsWith("am"))
+            DateTime er;
+            string sSuffixCheck = executionTime.ToLower().Trim();
+            if (sSuffixCheck.EndsWith("am") || sSuffixCheck.EndsWith("pm"))
             {
                 var culture = new CultureInfo("en-US", true);
                 er = DateTime.Parse(executionTime, culture);
             }
+            else
+                er = DateTime.Parse(executionTime);
 
             return er;
         }
