@@ -25,7 +25,7 @@ namespace da_DataProcessService
                 string parameter = string.Concat(args);
                 string svcPath = Assembly.GetExecutingAssembly().Location;
 
-                // Any install error is swallowed with no output.
+                // Any install error is written to the console and sets a non-zero exit code.
                 try
                 {
                     switch (parameter)
@@ -67,8 +67,10 @@ namespace da_DataProcessService
                             break;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.Error.WriteLine(ex.ToString());
+                    Environment.ExitCode = 1;
                 }
             }
             else
