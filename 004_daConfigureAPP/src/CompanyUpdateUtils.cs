@@ -607,7 +607,7 @@ namespace da_ConfigureAPP
 
       // Sorted in the order to run.
       objScripts.Sort( delegate( SQLScriptInfo s1, SQLScriptInfo s2 ) { return s2.Ordinal.CompareTo( s1.Ordinal ); } );
-      objScripts.Sort( delegate( SQLScriptInfo s1, SQLScriptInfo s2 ) { return s2.Component.CompareTo( s1.Component ); } );
+      objScripts.Sort( delegate( SQLScriptInfo s1, SQLScriptInfo s2 ) { int c = s2.Component.CompareTo( s1.Component ); return c != 0 ? c : s2.Ordinal.CompareTo( s1.Ordinal ); } );
 
       // Return true if any scripts.
       return objScripts.Count > 0;
