@@ -270,7 +270,7 @@ namespace da_ConfigureAPP
                 sCurSysVersion = rRes.FieldValueString(0);
                 // Only the first three characters are parsed, so "7.6.1" gives 7.6 and matches;
                 // any other version skips the retrofit and returns null.
-                if (double.Parse(sCurSysVersion.Substring(0, 3)) == 7.6)
+                if (double.Parse(sCurSysVersion.Substring(0, 3), System.Globalization.CultureInfo.InvariantCulture) == 7.6)
                 {
                     clsSql.Reset();
                     #region clsSql.Append
