@@ -67,6 +67,8 @@ namespace da_ConfigureAPP
 
 		private bool _bDGServerInitialized;
 
+		private bool _bAnalyticsDatabaseCreated;
+
 		private Dictionary<string, string> _dctAdminLogins;
 
 		private bool isInitializingComponent;
@@ -482,7 +484,7 @@ SELECT Password, EncType FROM [@DB]..CoUsers WHERE UserID = 'Admin'
 									bPasswordCorrect = sPassword == Legacy.SimpleCrypt(storedEncType, rs.FieldValueString("Password").Trim(), "ADMIN", false);
 									// UpdateUserPassEncType encrypts with the upper-cased user ID,
 									// so "Admin" gives the same "ADMIN" key used to decrypt here.
-									if(storedEncType != Common.CurrentEncType)
+									if(bPasswordCorrect && storedEncType != Common.CurrentEncType)
 									{
 										// If the value was not for the current encryption type, we need to update it
 										UpdateUserPassEncType(sDBName, "Admin", sPassword);
@@ -1081,6 +1083,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 					// Reading the database's sysobjects fails for a database that is offline or
 					// not accessible, which leaves the result false.
+					sql.Reset();
 					sql.Append("SELECT 1 FROM " + strDBName + "..sysobjects");
 
 					if (Connection.ExecuteSQLStringWithRs(sql, out rs))
@@ -1161,7 +1164,20 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 						// Passing true reuses the connection just established instead of opening
 						// another.
-						if(DealerConnectionProceduresDefined(false, true))
+						string dbBeforeCheck = Connection.ChangeDatabase(this._strDatabase);
+						bool proceduresDefined;
+						try
+						{
+							proceduresDefined = DealerConnectionProceduresDefined(false, true);
+						}
+						finally
+						{
+							if (!string.IsNullOrWhiteSpace(dbBeforeCheck))
+							{
+								Connection.ChangeDatabase(dbBeforeCheck);
+							}
+						}
+						if(proceduresDefined)
 						{
 							menu.AddPopUpItem("Edit dealer connection settings", "evc");
 						}
@@ -1445,7 +1461,15 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 					//-------------------------------
 					//build Analytics database on remote server
 					//-------------------------------
-					database_created = ActuallyCreateDigitalAnalyticsDatabase(aiSql, aiDatabase, s_iFiscalPeriodCount);
+					_bAnalyticsDatabaseCreated = false;
+					try
+					{
+						database_created = ActuallyCreateDigitalAnalyticsDatabase(aiSql, aiDatabase, s_iFiscalPeriodCount);
+					}
+					finally
+					{
+						database_created = _bAnalyticsDatabaseCreated;
+					}
 
 					// Open the database so we can install the schema
 					//  new/added logins were not immediately viewable for the connection
@@ -1532,7 +1556,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 					configured = false;
 					try
 					{
-						// True only once ActuallyCreateDigitalAnalyticsDatabase has returned. An
+						// True once ActuallyCreateDigitalAnalyticsDatabase has created the database. An
 						// analytics database that already existed makes that method throw before
 						// this is set, so such a database is never dropped here.
 						if (database_created)
@@ -1662,6 +1686,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			{
 				Connection.Execute("CREATE DATABASE " + aiDatabase);
 				success = true;
+				_bAnalyticsDatabaseCreated = true;
 			}
 			catch (Exception ex)
 			{
@@ -1706,7 +1731,11 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			string sEA_SQLServer = Common.SqlServerName;
 			string sEA_Database = this._strDatabase;
 
-			string s_SQL_Server = sEA_SQLServer;
+			string s_SQL_Server = lstCompanies.SelectedRows[0].Fields[COL_ANALYTICS_SERVER].Text.Trim();
+			if (s_SQL_Server.Length == 0)
+			{
+				s_SQL_Server = sEA_SQLServer;
+			}
 			string eAnalyticsDatabase = sEA_Database + "Analytics";
 
 			// set to false when the user declines to terminate the open connections
