@@ -68,7 +68,7 @@ namespace da_ConfigureAPP
 					}
 				}
                 
-                // The reset clears old errors and disables Execute and Restore. Execute is enabled
+                // The reset clears old errors and disables Execute, and Restore unless a run failed. Execute is enabled
                 // again only after the file has been read without error.
                 this.ResetForm();
 				this.txtFilePath.Text = Path.GetDirectoryName( strFilePath );
@@ -94,8 +94,8 @@ namespace da_ConfigureAPP
 
       
         /// <summary>
-        /// Returns the form to its no-file-run state: error pane hidden, Restore and Execute
-        /// disabled.
+        /// Returns the form to its no-file-run state: error pane hidden, Execute disabled, and
+        /// Restore disabled unless an earlier run failed.
         /// </summary>
         private void ResetForm()
 		{
@@ -104,7 +104,7 @@ namespace da_ConfigureAPP
             this.splitScript.Panel2Collapsed = true;
             lblResults.Text = "";
             pBar.Visible = false;
-			this.cmdRestore.Enabled = false;
+			this.cmdRestore.Enabled = _bErrorOccurred;
 			this.cmdExecute.Enabled = false;
             
 
