@@ -95,9 +95,6 @@ namespace DG.Utils.UI.EFT
                 content.Append(GenerateDetailRecords(dtEffectiveDate, dtTranactionDate));
                 content.Append(GenerateFileFooter());
 
-                // Now finish off the file.
-                File.WriteAllText(_strFileLocation + _strFileName, content.ToString());
-
                 if (_errorMessages.Count > 0)
                 {
                     // We've already displayed something, we need to inform the user the EFT
@@ -107,6 +104,9 @@ namespace DG.Utils.UI.EFT
                 }
                 else
                 {
+                    // Now finish off the file.
+                    File.WriteAllText(_strFileLocation + _strFileName, content.ToString());
+
                     // With no check IDs, nothing is left to post, so the batch and prenote
                     // bookkeeping is recorded without asking.
                     if (_colCheckIDs.Count == 0)
@@ -129,9 +129,9 @@ namespace DG.Utils.UI.EFT
                     }
                 }
 
-                // Returns the live list, not a copy. It stays null only when an exception reached
+                // Returns a copy, not the live list. It stays null only when an exception reached
                 // the catch below.
-                retVal = _colCheckIDs;
+                retVal = new List<int>(_colCheckIDs);
             }
             catch (Exception ex)
             {
@@ -357,7 +357,6 @@ namespace DG.Utils.UI.EFT
             if (errors.Count > 0)
             {
                 noErrors = false;
-                _errorMessages.Add("Prenote missing fields: " + string.Join("; ", errors));
             }
 
             return noErrors;
@@ -518,11 +517,14 @@ namespace DG.Utils.UI.EFT
 
                     detail.Append(GenerateFormatSpecificCheckDetailText(check, dtEffectiveDate, dtTransactionDate, accountNumber, routingNumber));
 
-                    // This appends the invoice line to the most recently added notice, which only
-                    // belongs to this check if validation just added one.
-                    UpdateEmailMessageInformation(check);
-
                     nPrevCheckID = check.CheckID;
+                }
+
+                // Every row appends its invoice line to the notice of its check, when validation
+                // added one.
+                if (_colEmails.Count > 0 && _colEmails[_colEmails.Count - 1].CheckID == check.CheckID)
+                {
+                    UpdateEmailMessageInformation(check);
                 }
 
             }
