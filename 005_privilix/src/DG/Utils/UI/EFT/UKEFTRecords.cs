@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -33,7 +34,7 @@ namespace DG.Utils.UI.EFT
             SetTemplate(5, CustomerPaymentReference);
             SetTemplate(9, DebitAccount);
             SetTemplate(12, PaymentCurrency);
-            SetTemplate(13, PaymentAmount.ToString("0.00"));
+            SetTemplate(13, PaymentAmount.ToString("0.00", CultureInfo.InvariantCulture));
             SetTemplate(15, DatePaymentToArrive.ToString("ddMMyyyy"));
             SetTemplate(21, AccountWithBankIdentifier);
             SetTemplate(27, BeneficiaryAccountNumber);
