@@ -327,15 +327,15 @@ namespace privilix.mivonex.ui.SecureFileDialogs
         }
 
         /// <summary>
-        /// Adds a "stub" child when the folder has matching files, so the tree shows an expand
-        /// mark. A folder holding only subfolders gets no stub.
+        /// Adds a "stub" child when the folder has matching files or subfolders, so the tree shows
+        /// an expand mark.
         /// </summary>
         private void LoadFileStub(string dir, TreeNode td)
         {
             try
             {
                 var files = GetFilesForDirectory(dir);
-                if (files.Count() > 0)
+                if (files.Count() > 0 || Directory.EnumerateDirectories(dir).Any())
                 {
                     td.Nodes.Add("stub");
                 }
