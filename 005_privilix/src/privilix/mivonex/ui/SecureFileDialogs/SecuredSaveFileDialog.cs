@@ -105,7 +105,7 @@ namespace privilix.mivonex.ui.SecureFileDialogs
 
                     if (item.Value.TrimStart('.') == DefaultExt)
                     {
-                        item.Selected = true;
+                        _SaveFileDialog.cbExtensions.SelectedItem = item;
                     }
                 }
 
