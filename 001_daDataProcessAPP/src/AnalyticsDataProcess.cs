@@ -997,7 +997,7 @@ namespace da_DataProcessAPP
 
 					try
 					{
-						_SQLTimeoutMultiplier = decimal.Parse( daOptions.Options.SQLCommandTimeOutMultiplier );
+						_SQLTimeoutMultiplier = decimal.Parse( daOptions.Options.SQLCommandTimeOutMultiplier, CultureInfo.InvariantCulture );
 					}
 					catch
 					{
