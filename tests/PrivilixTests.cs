@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -112,7 +113,17 @@ namespace da.Tests
             repository.Master.BankRouterNumber = "40-47-84";
             repository.VendorBanks[7] = ("87654321", "20-00-00");
 
-            new EFTCreator(repository).CreateEFTFile(1, "2", new DateTime(2024, 3, 14), new DateTime(2024, 3, 15), _dir);
+            // On a machine whose decimal separator is a comma the amount is still written with a point.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new EFTCreator(repository).CreateEFTFile(1, "2", new DateTime(2024, 3, 14), new DateTime(2024, 3, 15), _dir);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var columns = new string[82];
             columns[0] = "01"; columns[5] = "WIDGET SUPPLY"; columns[9] = "40478412345678"; columns[12] = "GBP"; columns[13] = "250.50";
@@ -131,6 +142,7 @@ namespace da.Tests
             Assert.Empty(_questions);
             Assert.Null(repository.SavedBatch);
             Assert.Contains(_messages, m => m.StartsWith("The EFT was not created because of these issues") && m.Contains("Notification email address"));
+            Assert.False(File.Exists(FileOfToday));
         }
 
         /// <summary>
