@@ -31,7 +31,7 @@ namespace da_DataProcessAPP
 
             // A null progress indicator is allowed; the stage is then only recorded by
             // RecordProcessStep.
-            if (progress != null && progress != null)
+            if (progress != null)
                 {
                 progress.InitStage(0, "Setup for Analytics Processing...");
                 }

@@ -73,7 +73,7 @@ WHERE  bc.TaxCodeID <> @Avalara
         fix1.ParameterName = "@Avalara";
         // The ID is passed as a typed parameter here, while the count query embeds it as text.
         // Both must use the same lf_Avalara value.
-        fix1.Value = (int)lf_Avalara;
+        fix1.Value = lf_Avalara;
         fix1.SqlDbType = SqlDbType.Int;
         fix_command.Parameters.Add(fix1);
 
@@ -126,7 +126,7 @@ WHERE  bc.TaxCodeID <> @Avalara
 
         SqlParameter fix1 = new SqlParameter();
         fix1.ParameterName = "@Avalara";
-        fix1.Value = (int)lf_Avalara;
+        fix1.Value = lf_Avalara;
         fix1.SqlDbType = SqlDbType.Int;
         fix_command.Parameters.Add(fix1);
 
@@ -181,7 +181,7 @@ WHERE  be.TaxCodeID <> @Avalara
 
         SqlParameter fix1 = new SqlParameter();
         fix1.ParameterName = "@Avalara";
-        fix1.Value = (int)lf_Avalara;
+        fix1.Value = lf_Avalara;
         fix1.SqlDbType = SqlDbType.Int;
         fix_command.Parameters.Add(fix1);
 

@@ -2463,7 +2463,6 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			else if (frmVC.Init(ref authToken, ref authPassword, ref authURL, this.Icon))
 			{
 				foundSettings = true;
-				foundSettings = true;
 			}
 
 			return foundSettings;
