@@ -156,13 +156,13 @@ namespace da_DataProcessService
             //
             bool bExecutedNonInteractively = false;
             // One timestamp serves as "now" for the window check and as the recorded last run.
-            System.DateTime dtRanAfterExpected = DateTime.Now;
+            System.DateTime dtNow = DateTime.Now;
             DateTime dtCandidate = ActualExecutionTime(exe.ExecutionTime);
             DateTime dtNextExecute = 
                 new DateTime(
-                    dtRanAfterExpected.Year,
-                    dtRanAfterExpected.Month,
-                    dtRanAfterExpected.Day,
+                    dtNow.Year,
+                    dtNow.Month,
+                    dtNow.Day,
                     dtCandidate.Hour, dtCandidate.Minute, dtCandidate.Second);
             DateTime dtLastRun = exe.dateLastRun;
             TimeSpan tsTargetTime = dtNextExecute.TimeOfDay;
@@ -176,24 +176,24 @@ namespace da_DataProcessService
             {
                 bExecutedNonInteractively = true;
 
-                DateTime dtReallyRight = 
+                DateTime dtNowToMinute = 
                     new DateTime(
-                        dtRanAfterExpected.Year,
-                        dtRanAfterExpected.Month,
-                        dtRanAfterExpected.Day,
-                        dtRanAfterExpected.Hour, dtRanAfterExpected.Minute, 0);
+                        dtNow.Year,
+                        dtNow.Month,
+                        dtNow.Day,
+                        dtNow.Hour, dtNow.Minute, 0);
 
                 dtLastRun = 
                     new DateTime(
-                        dtRanAfterExpected.Year,
-                        dtRanAfterExpected.Month,
-                        dtRanAfterExpected.Day,
+                        dtNow.Year,
+                        dtNow.Month,
+                        dtNow.Day,
                         dtCandidate.Hour, dtCandidate.Minute, dtCandidate.Second);
 
                 // Example with target 02:00 and 1 day. Started at 01:30, last run becomes
                 // yesterday 02:00 and the next target is today 02:00. Started at 09:00, last run
                 // stays today 02:00 and the check below moves the target to tomorrow 02:00.
-                if (dtReallyRight <= dtNextExecute)
+                if (dtNowToMinute <= dtNextExecute)
                     dtLastRun = dtLastRun.AddDays(-1 * exe.ExecutionFrequencyDays);
 
                 if (dtLastRun >= dtNextExecute)
@@ -222,7 +222,7 @@ namespace da_DataProcessService
             {
                 OnMessage(
                     "Timestamps:" + "\n"
-                    + "\tNow:\t" + dtRanAfterExpected.ToString("MMM d, yyyy HH:mm:ss") + "\n"
+                    + "\tNow:\t" + dtNow.ToString("MMM d, yyyy HH:mm:ss") + "\n"
                     + "\tTarget:\t" + dtNextExecute.ToString("MMM d, yyyy HH:mm:ss") + "\n"
                     + "\tLastRun:\t" + dtLastRun.ToString("MMM d, yyyy HH:mm:ss") + "\n"
                     + "\tRange:\t" + dtTargetStart.ToString("MMM d, yyyy HH:mm:ss") + " - "
@@ -230,7 +230,7 @@ namespace da_DataProcessService
             }
             // Only the start bound gates execution. dtTargetEnd is only logged, so a pass after
             // the window still runs. A first pass never returns here.
-            if (dtTargetStart > dtRanAfterExpected)
+            if (dtTargetStart > dtNow)
             {
                 //  Progress not ready to execute yet.  Possibly hang-down from reboot.
                 if (exe.Verbose)
@@ -276,7 +276,7 @@ namespace da_DataProcessService
                 //  If this guy executed noninteractively, annihilate the LastRun evidence 
                 //  because it was not run for real and we still must run it tonight.
                 if (!bExecutedNonInteractively)
-                    exe.dateLastRun = dtRanAfterExpected;
+                    exe.dateLastRun = dtNow;
                 else
                     exe.dateLastRun = dtNextExecute.AddDays(-1 * exe.ExecutionFrequencyDays);
 
@@ -306,15 +306,15 @@ namespace da_DataProcessService
                 {
                     if (exe.ConsecutiveFailCount >= exe.ConsecutiveFailLimit)
                     {
-                        String sTextConsecException = Environment.MachineName + " " 
+                        String sShutdownSubject = Environment.MachineName + " " 
                             + System.Diagnostics.Process.GetCurrentProcess().ProcessName + " Service: ";
-                        sTextConsecException = sTextConsecException
+                        sShutdownSubject = sShutdownSubject
                             + "Execution shutting down, consecutive fail limit reached.  "
                             + "Restart service to begin execution again.";
-                        OnMessage(sTextConsecException + " " + exe.Path + " " + sErrorMessage);
+                        OnMessage(sShutdownSubject + " " + exe.Path + " " + sErrorMessage);
                         // The mail body is only exe.Path. The exception text goes to the event log
                         // alone.
-                        if (!EmailSend(sEmailFrom, sErrorContact, sTextConsecException, exe.Path))
+                        if (!EmailSend(sEmailFrom, sErrorContact, sShutdownSubject, exe.Path))
                         {
                             OnMessage("Attempt to send error email failed.");
                             return;
@@ -322,13 +322,13 @@ namespace da_DataProcessService
                     }
                     else
                     {
-                        String sConsecutiveExceptionError = Environment.MachineName + " " 
+                        String sFailedSubject = Environment.MachineName + " " 
                             + System.Diagnostics.Process.GetCurrentProcess().ProcessName + " Service: ";
-                        sConsecutiveExceptionError = sConsecutiveExceptionError
+                        sFailedSubject = sFailedSubject
                             + "Execution failed";
                         OnMessage(
-                            sConsecutiveExceptionError + " " + exe.Path + " " + sErrorMessage);
-                        if (!EmailSend(sEmailFrom, sErrorContact, sConsecutiveExceptionError, exe.Path))
+                            sFailedSubject + " " + exe.Path + " " + sErrorMessage);
+                        if (!EmailSend(sEmailFrom, sErrorContact, sFailedSubject, exe.Path))
                         {
                             OnMessage("Attempt to send error email failed.");
                             return;
@@ -341,13 +341,13 @@ namespace da_DataProcessService
                 // An info mail goes out after every success, test-mode passes included, whether or
                 // not Verbose is on.
                 exe.ConsecutiveFailCount = 0;
-                String sTextFinallyException = Environment.MachineName + " "
+                String sCompletedSubject = Environment.MachineName + " "
                     + System.Diagnostics.Process.GetCurrentProcess().ProcessName + " Service: ";
-                sTextFinallyException = sTextFinallyException + "Execution completed";
+                sCompletedSubject = sCompletedSubject + "Execution completed";
                 if(exe.Verbose)
                     OnMessage(
-                        sTextFinallyException + " " + exe.Path + " " + sErrorMessage);
-                if (!EmailSend(sEmailFrom, sInfoContact, sTextFinallyException, exe.Path))
+                        sCompletedSubject + " " + exe.Path + " " + sErrorMessage);
+                if (!EmailSend(sEmailFrom, sInfoContact, sCompletedSubject, exe.Path))
                 {
                     OnMessage("Attempt to send info email failed.");
                 }
