@@ -25,7 +25,7 @@ namespace da_Configure
         /// This is passed to the main application so it knows the logon came from arguments.
         /// </summary>
         private static bool _fromCommandLine = false;
-        private static Form _frmWIP;
+        private static frmAbout _frmSplash;
 
         [STAThread]
         public static void Main(string[] args)
@@ -56,13 +56,13 @@ namespace da_Configure
             finally
             {
                 // Cleanup SplashScreen, if left up
-                if (_frmWIP != null)
+                if (_frmSplash != null)
                 {
                     // The command-line splash is only closed here, and this also covers an
                     // exception thrown after it was shown.
-                    _frmWIP.Close();
-                    _frmWIP.Dispose();
-                    _frmWIP = null;
+                    _frmSplash.Close();
+                    _frmSplash.Dispose();
+                    _frmSplash = null;
                 }
             }
         }
@@ -159,16 +159,16 @@ namespace da_Configure
                 Dictionary<string, string> dctCommandArguments = ParseCommandLine(sCommandLine);
                 _fromCommandLine = true;
 
-                // In command-line mode the splash is kept in _frmWIP and stays up through the
+                // In command-line mode the splash is kept in _frmSplash and stays up through the
                 // connection. It is only closed in Main's finally block, after Stage4 returns.
-                _frmWIP = new frmAbout();
-                ((frmAbout)_frmWIP).InitProductLogo(splashScreen);
-                ((frmAbout)_frmWIP).SetModuleIcons(false, false, false, false, false, false, true);
-                _frmWIP.Show();
-                ((frmAbout)_frmWIP).SetSplashMode();
+                _frmSplash = new frmAbout();
+                _frmSplash.InitProductLogo(splashScreen);
+                _frmSplash.SetModuleIcons(false, false, false, false, false, false, true);
+                _frmSplash.Show();
+                _frmSplash.SetSplashMode();
                 // Refresh paints the form now, because no message loop runs until a dialog is
                 // shown.
-                _frmWIP.Refresh();
+                _frmSplash.Refresh();
 
                 GetLoginProfileFromCommandLine(dctCommandArguments);
                 isLoggedIn = PerformInitialConnection((clsLogonProfile)_oProfile);
@@ -315,60 +315,60 @@ namespace da_Configure
                     // For example, " --dgs:srv --u:bob" splits into "", "dgs:srv" and "u:bob", and
                     // the empty entry is dropped.
                     sCommandLine = " " + sCommandLine;
-                    string[] arr1 = sCommandLine.Split(new string[] { " --" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] arrSwitches = sCommandLine.Split(new string[] { " --" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    foreach (string s in arr1)
+                    foreach (string s in arrSwitches)
                     {
                         // Only the text between the first and second ':' is used as the value, so
                         // a value containing ':' is cut short. A key with no value throws, except
                         // "p", which yields an empty password.
-                        string[] sSplit1 = s.Split(new char[] { ':' });
+                        string[] arrKeyValue = s.Split(new char[] { ':' });
 
-                        string sKey = sSplit1[0].Trim(new char[] { ' ', '\t' });
+                        string sKey = arrKeyValue[0].Trim(new char[] { ' ', '\t' });
                         switch (sKey)
                         {
                             case "ai":
-                                dct.Add("AddInName", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("AddInName", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "sqs":
-                                dct.Add("SQLServer", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("SQLServer", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "dgs":
-                                dct.Add("DGServer", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("DGServer", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "dgsp":
-                                dct.Add("DGServerPort", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("DGServerPort", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "db":
                                 // Dictionary.Add throws on a duplicate key, so repeating an
                                 // argument or passing both --db and --co fails, as does any
                                 // unknown key.
-                                dct.Add("Database", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("Database", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 // Company is the database value minus its first two characters, so
                                 // "ABCO1" gives "CO1". A value shorter than two characters throws.
-                                dct.Add("Company", sSplit1[1].Trim(new char[] { ' ', '\t' }).Substring(2));
+                                dct.Add("Company", arrKeyValue[1].Trim(new char[] { ' ', '\t' }).Substring(2));
                                 break;
                             case "co":
-                                dct.Add("Company", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("Company", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "u":
-                                dct.Add("User", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("User", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "p":
-                                string sPassword = (sSplit1.Length > 1 ? sSplit1[1].Trim(new char[] { ' ', '\t' }) : "");
+                                string sPassword = (arrKeyValue.Length > 1 ? arrKeyValue[1].Trim(new char[] { ' ', '\t' }) : "");
                                 dct.Add("Password", sPassword);
                                 break;
                             case "aiid":
-                                dct.Add("AddInID", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("AddInID", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "it":
-                                dct.Add("ItemID", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("ItemID", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "frm":
-                                dct.Add("FormID", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("FormID", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             case "mode":
-                                dct.Add("Mode", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                                dct.Add("Mode", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                                 break;
                             default:
                                 throw new ApplicationException("Unknown command parameter.");
