@@ -70,7 +70,7 @@ namespace da_ConfigureAPP
 
       // ChangeDatabase returns the database that was current before the switch. The finally block
       // switches back to it on every path.
-      string          currentDatabase = DG.DB.Connection.ChangeDatabase( sDatabase );
+      string          previousDatabase = DG.DB.Connection.ChangeDatabase( sDatabase );
 
       try
       {
@@ -84,7 +84,7 @@ namespace da_ConfigureAPP
         if (result == DialogResult.Abort)
         { 
           // If user aborted, restore to the backup made above.
-          DG.DB.Connection.ChangeDatabase( currentDatabase );
+          DG.DB.Connection.ChangeDatabase( previousDatabase );
           RestoreDatabaseBackup( frmParent, sPath, sDatabase ); 
         }
         else
@@ -110,7 +110,7 @@ namespace da_ConfigureAPP
       }
       finally
       {
-        DG.DB.Connection.ChangeDatabase( currentDatabase );
+        DG.DB.Connection.ChangeDatabase( previousDatabase );
       }
     }
 
@@ -457,11 +457,11 @@ namespace da_ConfigureAPP
       }
 
       // Convert the version strings to a Version object.
-      System.Version cosystem_sp = new System.Version( sVersion );
+      System.Version coSystemVersion = new System.Version( sVersion );
       string appVersion = DG.Environment.Common.ExecutingAppVersion.ToString( 3 );
-      string sqlVuersion = cosystem_sp.ToString( 3 );
+      string systemVersion = coSystemVersion.ToString( 3 );
       // Compare the major, minor and build version numbers.
-      if( appVersion == sqlVuersion || (appVersion == "7.6.5" && sqlVuersion == "7.6.0") )
+      if( appVersion == systemVersion || (appVersion == "7.6.5" && systemVersion == "7.6.0") )
       {
         iStatus = 1;
       }
@@ -646,12 +646,12 @@ namespace da_ConfigureAPP
                                    DG.Utils.IProgressIndicator oProgressListener )
     {
       // Switch to the correct database.
-      string              sCurrentDatabase = "";
+      string              sPreviousDatabase = "";
 
       try
       {
         // Remember where we were.
-        sCurrentDatabase = DG.DB.Connection.ChangeDatabase( sDatabase );
+        sPreviousDatabase = DG.DB.Connection.ChangeDatabase( sDatabase );
 
         // Run the scripts.
         int               iCount = 0;
@@ -685,7 +685,7 @@ namespace da_ConfigureAPP
       finally
       {
         // Restore the database.
-        DG.DB.Connection.ChangeDatabase( sCurrentDatabase );
+        DG.DB.Connection.ChangeDatabase( sPreviousDatabase );
       }
     }
 

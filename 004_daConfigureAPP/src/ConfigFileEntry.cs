@@ -48,9 +48,9 @@ namespace da_ConfigureAPP
     private string          _sqlServer;
 
     /// <summary>
-    /// The company name.
+    /// The company ID.
     /// </summary>
-    private string          _companyName;
+    private string          _companyID;
 
     /// <summary>
     /// The database name.
@@ -195,13 +195,13 @@ namespace da_ConfigureAPP
     {
       set
       {
-        if( _companyName != value )
+        if( _companyID != value )
         {
-          _companyName = value;
+          _companyID = value;
           _isChanged = true;
         }
       }
-      get { return _companyName; }
+      get { return _companyID; }
     }
 
     /// <summary>
@@ -382,7 +382,7 @@ namespace da_ConfigureAPP
       // The command line fields start as null. BuildCommandLine calls ToLower on the database and
       // company names, so both must be set before a new entry is saved.
       _originalKey = _key = _applicationPath = _commandLine = _executionTime = null;
-      _dgServer = _sqlServer = _companyName = _databaseName = _accountName = _password = null;
+      _dgServer = _sqlServer = _companyID = _databaseName = _accountName = _password = null;
       _verboseMode = false;
       _enabledMode = true;
       _executionFrequencyDays = 1;
@@ -432,7 +432,7 @@ namespace da_ConfigureAPP
 
       _dgServer = null;
       _sqlServer = null;
-      _companyName = null;
+      _companyID = null;
       _databaseName = null;
       _accountName = null;
       _password = null;
@@ -451,7 +451,7 @@ namespace da_ConfigureAPP
             _dgServer = sCommandArg[ 1 ].Trim( new char[] {' ', '\t'} );
             break;
           case "co": // Company name
-            _companyName = sCommandArg[ 1 ].Trim( new char[] {' ', '\t'} );
+            _companyID = sCommandArg[ 1 ].Trim( new char[] {' ', '\t'} );
             break;
           case "db": // Database name
             _databaseName = sCommandArg[ 1 ].Trim( new char[] {' ', '\t'} );
@@ -471,9 +471,9 @@ namespace da_ConfigureAPP
       }
 
       // handle legacy Database name without a company
-      if( _companyName == null && _databaseName.Substring( 0, 2 ).ToLower() == "co" )
+      if( _companyID == null && _databaseName.Substring( 0, 2 ).ToLower() == "co" )
       {
-        _companyName = _databaseName.Substring( 2 );
+        _companyID = _databaseName.Substring( 2 );
       }
     }
 
@@ -548,17 +548,17 @@ namespace da_ConfigureAPP
       sb.Append( _sqlServer );
       // The short form is used when the database is "Co" plus the company, case-insensitively.
       // This round-trips through the legacy rule in ParseCommandLine.
-      if( _databaseName.ToLower() == "co" + _companyName.ToLower() )
+      if( _databaseName.ToLower() == "co" + _companyID.ToLower() )
       {
         sb.Append( " --db:Co" );
-        sb.Append( _companyName );
+        sb.Append( _companyID );
       }
       else
       {
         sb.Append( " --db:" );
         sb.Append( _databaseName );
         sb.Append( " --co:" );
-        sb.Append( _companyName );
+        sb.Append( _companyID );
       }
       sb.Append( " --u:" );
       sb.Append( _accountName );

@@ -100,11 +100,11 @@ namespace da_ConfigureAPP
                         {
                             try
                             {
-                                string daDatabaseName = null;
+                                string schemaVersion = null;
 
-                                // daDatabaseName is passed on to the configure call whatever this
+                                // schemaVersion is passed on to the configure call whatever this
                                 // returns.
-                                if (frmMainForm.AnalyticsIsConfiguredFor(oProfile.Company, out daDatabaseName))
+                                if (frmMainForm.AnalyticsIsConfiguredFor(oProfile.Company, out schemaVersion))
                                 {
                                     MessageBox.Show("Analytics is already configured for [" + oProfile.Company + "]", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                                 }
@@ -115,7 +115,7 @@ namespace da_ConfigureAPP
                                     DG.Environment.Common.CompanyDatabase = "Co" + oProfile.Company;
 
                                     if (frmMainForm.ConfigureDigitalAnalyticsDatabase(
-                                        daDatabaseName, 
+                                        schemaVersion, 
                                         oProfile.Company, 
                                         "Co" + oProfile.Company, 
                                         true))

@@ -96,7 +96,7 @@ namespace da_ConfigureAPP
 			{
 				if (lstCompanies.SelectedRows.Count > 0)
 				{
-					return lstCompanies.SelectedRows[0].Fields[0].Text.Trim();
+					return lstCompanies.SelectedRows[0].Fields[COL_COMPANYID].Text.Trim();
 				}
 				else
 				{
@@ -131,7 +131,7 @@ namespace da_ConfigureAPP
 
 				CoPlatformProvider p = new CoPlatformProvider();
 
-				MachineSettings.RestoreWindowState("da_Configure", (Form)this);
+				MachineSettings.RestoreWindowState("da_Configure", this);
 
 				// _strCompanyID, _strDatabase and _Version read only the first selected row, so
 				// single selection keeps them unambiguous.
@@ -197,7 +197,7 @@ namespace da_ConfigureAPP
 		{
 			try
 			{
-				MachineSettings.SaveWindowState("da_Configure", (Form)this);
+				MachineSettings.SaveWindowState("da_Configure", this);
 			}
 			catch (Exception ex)
 			{
@@ -398,7 +398,7 @@ namespace da_ConfigureAPP
 					sPassword = pf_admin.txtPassword.Text;
 
 					//You have entered a password
-					if (!FormManager.FormIsCanceled((Form)pf_admin))
+					if (!FormManager.FormIsCanceled(pf_admin))
 					{
 						//==========================================================
 						//Encryption checks
@@ -527,7 +527,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			// invalid-password message.
 			if (pf_admin != null)
 			{
-				FormManager.FormUnload((Form)pf_admin);
+				FormManager.FormUnload(pf_admin);
 				pf_admin = null;
 			}
 
@@ -654,13 +654,13 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 		string StripRevision(string sVersion)
 		{
-			string[] something = sVersion.Split('.');
-			int fred = something.GetUpperBound(0);
+			string[] versionParts = sVersion.Split('.');
+			int lastIndex = versionParts.GetUpperBound(0);
 
-			if (fred >= 3)
+			if (lastIndex >= 3)
 			{
-				string[] sBack = new string[fred];
-				Array.Copy(something, sBack, fred);
+				string[] sBack = new string[lastIndex];
+				Array.Copy(versionParts, sBack, lastIndex);
 				return String.Join(".", sBack);
 			}
 			return sVersion;
@@ -886,7 +886,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			ListRow anItem = null;
 
 			bool dbOK = false;
-			string bVersion = string.Empty;
+			string sVersion = string.Empty;
 			string dbCompat = string.Empty;
 			Cursor.Current = Cursors.WaitCursor;
 
@@ -960,7 +960,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 								}
 							}
 
-							bVersion = "";
+							sVersion = "";
 							if (dbOK)
 							{
 								Connection.CloseResults(rsMisc);
@@ -968,21 +968,21 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 								//if that fails read the original style
 								if (Connection.GetResults("SELECT "
 									+ " (SELECT rv.Value "
-									+ " FROM " + ((object)anItem.Tag).ToString() + "..CoRegValues rv "
-									+ " INNER JOIN " + ((object)anItem.Tag).ToString() + "..CORegKeys rk ON rk.KeyID = rv.KeyID "
+									+ " FROM " + anItem.Tag.ToString() + "..CoRegValues rv "
+									+ " INNER JOIN " + anItem.Tag.ToString() + "..CORegKeys rk ON rk.KeyID = rv.KeyID "
 									+ " WHERE rk.Name = 'System' AND rv.Name = 'Version' ) "
 									+ " + ISNULL( "
 									+ " (SELECT '.' + rv.Value "
-									+ " FROM " + ((object)anItem.Tag).ToString() + "..CoRegValues rv "
-									+ " INNER JOIN " + ((object)anItem.Tag).ToString() + "..CORegKeys rk ON rk.KeyID = rv.KeyID "
+									+ " FROM " + anItem.Tag.ToString() + "..CoRegValues rv "
+									+ " INNER JOIN " + anItem.Tag.ToString() + "..CORegKeys rk ON rk.KeyID = rv.KeyID "
 									+ " WHERE rk.Name = 'System' AND rv.Name = 'VersionScriptMinor' "
 									+ "), '') [value]", out rsMisc))
 								{
 
 									if (rsMisc.HasMoreRecords())
 									{
-										bVersion = rsMisc.FieldValueString("value");
-										anItem.Fields[COL_COMPANYVERSION].Text = bVersion;
+										sVersion = rsMisc.FieldValueString("value");
+										anItem.Fields[COL_COMPANYVERSION].Text = sVersion;
 									}
 									else
 									{
@@ -998,9 +998,9 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 								// From version 6 on, the name and city come from the main
 								// GLBranches branch instead of CoCompanies. The ref call reduces
-								// bVersion to its major part, which is not used again in this row.
-								if (bVersion.Length > 0 &&
-									IsVersionGreaterThanOrEqualTo60(ref bVersion))
+								// sVersion to its major part, which is not used again in this row.
+								if (sVersion.Length > 0 &&
+									IsVersionGreaterThanOrEqualTo60(ref sVersion))
 								{
 									if (Connection.GetResults("SELECT BranchNameExternal, City FROM " + Convert.ToString(anItem.Tag) + "..GLBranches WHERE MainBranch = 1", out rsMisc))
 									{
@@ -1133,7 +1133,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 				//Selected and right clicked
 				if (lstCompanies.SelectedRows.Count > 0)
 				{
-					string SourceDatabase = null;
+					string analyticsServer = null;
 					string eAnalyticsDatabase = null;
 					string schemaVersion = null;
 
@@ -1143,12 +1143,12 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 					// The click only has to land on a row. The actions use the selected row, not
 					// necessarily the one under the pointer.
-					var rowId = lstCompanies.GetRowAt(eventArgs.Y);
+					var clickedRow = lstCompanies.GetRowAt(eventArgs.Y);
 
-					if (rowId != null)
+					if (clickedRow != null)
 					{
 
-						SourceDatabase = lstCompanies.SelectedRows[0].Fields[COL_ANALYTICS_SERVER].Text;
+						analyticsServer = lstCompanies.SelectedRows[0].Fields[COL_ANALYTICS_SERVER].Text;
 						eAnalyticsDatabase = lstCompanies.SelectedRows[0].Fields[COL_ANALYTICS_DATABASE].Text;
 						schemaVersion = lstCompanies.SelectedRows[0].Fields[COL_COMPANYVERSION].Text;
 
@@ -1184,7 +1184,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 						// A company counts as configured when either analytics column is filled;
 						// only both being empty offers Configure.
-						if (SourceDatabase.Length == 0 &&
+						if (analyticsServer.Length == 0 &&
 							eAnalyticsDatabase.Length == 0)
 						{
 							menu.AddPopUpItem("Configure Digital Analytics", "cda");
@@ -1200,7 +1200,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 
 						if(menu.Count > 0)
 						{
-							MnuAction = menu.ShowPopupMenuAndReturnKey((int)eventArgs.X, (int)eventArgs.Y);
+							MnuAction = menu.ShowPopupMenuAndReturnKey(eventArgs.X, eventArgs.Y);
 						}
 
 						switch (MnuAction)
@@ -1283,7 +1283,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 								break;
 
 							case "wip":
-								ResetWorkInProgres();
+								ResetWorkInProgress();
 								break;
 
 							case "eDPSP":
@@ -1877,12 +1877,12 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 				bool abortProcess = false;
 				if (connInfos.Length > 0)
 				{
-					StringBuilder agentIDs = new StringBuilder();
+					StringBuilder hostNames = new StringBuilder();
 					StringBuilder msgTxtBegin = new StringBuilder();
 					foreach (CompanyDBUtils.SQLConnectionInfo inf in connInfos)
 					{
-						agentIDs.Append(inf.HostName);
-						agentIDs.Append(Environment.NewLine);
+						hostNames.Append(inf.HostName);
+						hostNames.Append(Environment.NewLine);
 					}
 
 					msgTxtBegin.Append("The following client machines are logged into the '");
@@ -1890,7 +1890,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 					msgTxtBegin.Append("' analytics database:");
 					msgTxtBegin.Append(Environment.NewLine);
 					msgTxtBegin.Append(Environment.NewLine);
-					msgTxtBegin.Append(agentIDs.ToString());
+					msgTxtBegin.Append(hostNames.ToString());
 					msgTxtBegin.Append(Environment.NewLine);
 					msgTxtBegin.Append(Environment.NewLine);
 					msgTxtBegin.Append("Do you want to terminate these connections and continue?");
@@ -1995,7 +1995,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 		/// Any row in aidWorkInProgress counts as work in progress. The message shows the first
 		/// row, and TRUNCATE removes all of them. Declining returns without a message.
 		/// </summary>
-		private void ResetWorkInProgres()
+		private void ResetWorkInProgress()
 		{
 			string sCompanyID = this._strCompanyID;
 			string sEA_SQLServer = Common.SqlServerName;
@@ -2023,14 +2023,14 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			if (Connection.ExecuteSQLStringWithRs(new SQLString("SELECT UserName, Initiated FROM aidWorkInProgress"), out rs))
 			{
 
-				string mgsText = "Analytics data processing was started at " +
+				string msgText = "Analytics data processing was started at " +
 									rs.FieldValueDateTime("Initiated").ToString("h:mm tt dd-MMM-yyyy HH:mm") +
 									" by " + rs.FieldValueString("UserName") + "." + Environment.NewLine +
 									"This state should NOT be changed unless the data process is no longer running!" + Environment.NewLine + Environment.NewLine +
 									"Are you certain you wish to clear this status?";
 
 				if (DGMessagebox.Show(this,
-					mgsText,
+					msgText,
 					"Attention",
 					MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
@@ -2048,7 +2048,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 			}
 			return;
 
-		}//Method  ResetWorkInProgres
+		}//Method  ResetWorkInProgress
 
 		private void EditDataProcessServiceParameters()
 		{
@@ -2215,8 +2215,8 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 				try
 				{
 					bReturn = Startup.g_eAutoEngine.OpenConnection(
-									Common.SqlServerName, this._strCompanyID, "admin", sPassword, (int)0,
-									(int)0, Common.DGServer,
+									Common.SqlServerName, this._strCompanyID, "admin", sPassword, 0,
+									0, Common.DGServer,
 									Common.DGServerPort, Basic.IDNull,
 									"");
 				}
@@ -2364,17 +2364,17 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 						}
 						else
 						{
-							XmlDocument xmlAppSettings = new XmlDocument();
+							XmlDocument xmlDealerSettings = new XmlDocument();
 							XmlNode xmlVendor = null;
 
-							xmlAppSettings.XmlResolver = null;
-							xmlAppSettings.LoadXml(vendorInfo.DealerSettings);
+							xmlDealerSettings.XmlResolver = null;
+							xmlDealerSettings.LoadXml(vendorInfo.DealerSettings);
 							try
 							{
 								// "vendor" must be the document's root element. Any other root
 								// yields null, and the date lookup below then throws and reports
 								// the date check as failed.
-								xmlVendor = xmlAppSettings.SelectSingleNode("vendor");
+								xmlVendor = xmlDealerSettings.SelectSingleNode("vendor");
 							}
 							catch
 							{
