@@ -587,7 +587,7 @@ namespace DG.Utils.UI.EFT
 
         internal void AddFundsTransferEmailToList(EftCheckDetailRecord checkDetail, string strAccountNumber, DateTime dtTransactionDate)
         {
-            EmailMessage test = new EmailMessage();
+            EmailMessage emailNotice = new EmailMessage();
 
             StringBuilder sbMessage = new StringBuilder("An electronic funds transfer has been sent from ");
             sbMessage.Append(_masterRecord.EFTCompanyName);
@@ -622,13 +622,13 @@ namespace DG.Utils.UI.EFT
             sbMessage.Append(PadLeft("Amount Paid", 13, " "));
             sbMessage.Append("\r\n");
 
-            test.CheckID = checkDetail.CheckID;
-            test.ToAddress = checkDetail.EFTNotificationEmail;
-            test.BccAddress = checkDetail.EFTNotificationBcc;
-            test.Message = sbMessage.ToString();
+            emailNotice.CheckID = checkDetail.CheckID;
+            emailNotice.ToAddress = checkDetail.EFTNotificationEmail;
+            emailNotice.BccAddress = checkDetail.EFTNotificationBcc;
+            emailNotice.Message = sbMessage.ToString();
             // The notice and the check ID are added together, so the returned check IDs are
             // exactly the checks with a notice.
-            _colEmails.Add(test);
+            _colEmails.Add(emailNotice);
             _colCheckIDs.Add(checkDetail.CheckID);
         }
 

@@ -302,7 +302,7 @@ namespace privilix.mivonex.ui.SecureFileDialogs
         /// Errors for the whole folder or for one entry are swallowed, so an unreadable item is
         /// left out instead of stopping the load.
         /// </summary>
-        private void LoadFiles(string dir, TreeNode td)
+        private void LoadFiles(string dir, TreeNode parentNode)
         {
             try
             {
@@ -313,10 +313,10 @@ namespace privilix.mivonex.ui.SecureFileDialogs
                     try
                     {
                         FileInfo fi = new FileInfo(file);
-                        TreeNode tds = td.Nodes.Add(fi.Name);
-                        tds.Tag = fi.FullName;
-                        tds.ImageIndex = 1;
-                        tds.SelectedImageIndex = 1;
+                        TreeNode childNode = parentNode.Nodes.Add(fi.Name);
+                        childNode.Tag = fi.FullName;
+                        childNode.ImageIndex = 1;
+                        childNode.SelectedImageIndex = 1;
                     }
                     catch (Exception)
                     { }
@@ -330,21 +330,21 @@ namespace privilix.mivonex.ui.SecureFileDialogs
         /// Adds a "stub" child when the folder has matching files or subfolders, so the tree shows
         /// an expand mark.
         /// </summary>
-        private void LoadFileStub(string dir, TreeNode td)
+        private void LoadFileStub(string dir, TreeNode parentNode)
         {
             try
             {
                 var files = GetFilesForDirectory(dir);
                 if (files.Count() > 0 || Directory.EnumerateDirectories(dir).Any())
                 {
-                    td.Nodes.Add("stub");
+                    parentNode.Nodes.Add("stub");
                 }
             }
             catch (Exception)
             { }
         }
 
-        private void LoadSubDirectories(string dir, TreeNode td)
+        private void LoadSubDirectories(string dir, TreeNode parentNode)
         {
             try
             {
@@ -355,11 +355,11 @@ namespace privilix.mivonex.ui.SecureFileDialogs
                     try
                     {
                         DirectoryInfo di = new DirectoryInfo(subDir);
-                        TreeNode tds = td.Nodes.Add(di.Name);
-                        tds.Tag = di.FullName;
-                        tds.ImageIndex = 0;
-                        tds.SelectedImageIndex = 0;
-                        LoadFileStub(subDir, tds);
+                        TreeNode childNode = parentNode.Nodes.Add(di.Name);
+                        childNode.Tag = di.FullName;
+                        childNode.ImageIndex = 0;
+                        childNode.SelectedImageIndex = 0;
+                        LoadFileStub(subDir, childNode);
                     }
                     catch (Exception)
                     { }
@@ -373,13 +373,13 @@ namespace privilix.mivonex.ui.SecureFileDialogs
         /// Loads children once: when forced, or when the only child is the placeholder. Files are
         /// added before subfolders, so they list first.
         /// </summary>
-        internal void LoadChildNodes(string dir, TreeNode td, bool forceLoad = false)
+        internal void LoadChildNodes(string dir, TreeNode parentNode, bool forceLoad = false)
         {
-            if (forceLoad || (td.Nodes.Count == 1 && td.Nodes[0].Text == "stub"))
+            if (forceLoad || (parentNode.Nodes.Count == 1 && parentNode.Nodes[0].Text == "stub"))
             {
-                td.Nodes.Clear();
-                LoadFiles(dir, td);
-                LoadSubDirectories(dir, td);
+                parentNode.Nodes.Clear();
+                LoadFiles(dir, parentNode);
+                LoadSubDirectories(dir, parentNode);
             }
         }
 
