@@ -150,38 +150,38 @@ namespace da_DataProcess
             {
                 Dictionary<string, string> dct = new Dictionary<string, string>();
 
-                string[] arr1 = (" " + sCommandLine).Split(new string[] { " --" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] arrSwitches = (" " + sCommandLine).Split(new string[] { " --" }, StringSplitOptions.RemoveEmptyEntries);
 
-                foreach (string s in arr1)
+                foreach (string s in arrSwitches)
                 {
-                    string[] sSplit1 = s.Split(new char[] { ':' });
+                    string[] arrKeyValue = s.Split(new char[] { ':' });
 
-                    string sKey = sSplit1[0].Trim(new char[] { ' ', '\t' });
+                    string sKey = arrKeyValue[0].Trim(new char[] { ' ', '\t' });
                     switch (sKey)
                     {
                         case "sqs":
-                            dct.Add("SQLServer", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("SQLServer", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "dgs":
-                            dct.Add("DGServer", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("DGServer", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "dgsp":
-                            dct.Add("DGServerPort", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("DGServerPort", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "db":
-                            dct.Add("Database", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("Database", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "co":
-                            dct.Add("Company", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("Company", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "u":
-                            dct.Add("User", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("User", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         case "p":
-                            dct.Add("Password", (sSplit1.Length > 1 ? sSplit1[1].Trim(new char[] { ' ', '\t' }) : ""));
+                            dct.Add("Password", (arrKeyValue.Length > 1 ? arrKeyValue[1].Trim(new char[] { ' ', '\t' }) : ""));
                             break;
                         case "mode":
-                            dct.Add("Mode", sSplit1[1].Trim(new char[] { ' ', '\t' }));
+                            dct.Add("Mode", arrKeyValue[1].Trim(new char[] { ' ', '\t' }));
                             break;
                         default:
                             throw new ApplicationException("Unknown command parameter.");

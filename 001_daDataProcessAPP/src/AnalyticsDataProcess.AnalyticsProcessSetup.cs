@@ -17,17 +17,17 @@ namespace da_DataProcessAPP
                                                     ,DateTime latestCutoffDate)
             {
             SqlCommand      cmd;
-            string          lastCutoffDateString;
-            string          currentCutoffDateString;
+            string          oldestCutoffDateString;
+            string          latestCutoffDateString;
 
             // The cutoffs are spliced into the SQL as quoted literals, so _DatabaseDatetimeFormat
             // must give a string the server reads back as the same instant.
-            lastCutoffDateString    = "'" + oldestCutoffDate.ToString(_DatabaseDatetimeFormat) + "'";
-            currentCutoffDateString = "'" + latestCutoffDate.ToString(_DatabaseDatetimeFormat) + "'";
+            oldestCutoffDateString    = "'" + oldestCutoffDate.ToString(_DatabaseDatetimeFormat) + "'";
+            latestCutoffDateString = "'" + latestCutoffDate.ToString(_DatabaseDatetimeFormat) + "'";
 
             // Set before anything is created, so teardown still runs if setup stops partway and
             // leaves some indexes or tables behind.
-            _analyticsteardownRequired = true;
+            _analyticsTeardownRequired = true;
 
             // A null progress indicator is allowed; the stage is then only recorded by
             // RecordProcessStep.
@@ -196,8 +196,8 @@ namespace da_DataProcessAPP
                                  + "SELECT a.InvoiceID" + Environment.NewLine
                                  + "FROM      ARInvoices a" + Environment.NewLine
                                  + "LEFT JOIN " + AnalyticsReference + ".dbo.ardInvoices d ON a.InvoiceID=d.InvoiceID" + Environment.NewLine
-                                 + "WHERE  a.CreateDate >  " + lastCutoffDateString + Environment.NewLine
-                                 + "AND    a.CreateDate <= " + currentCutoffDateString + Environment.NewLine
+                                 + "WHERE  a.CreateDate >  " + oldestCutoffDateString + Environment.NewLine
+                                 + "AND    a.CreateDate <= " + latestCutoffDateString + Environment.NewLine
                                  + "AND    d.InvoiceID IS NULL", _Connection);
             ExecuteNonQuery(cmd, _regularTimeoutInSeconds);
 
@@ -216,8 +216,8 @@ namespace da_DataProcessAPP
                                  + "SELECT f.FulfillID" + Environment.NewLine
                                  + "FROM   SOFulfills    f" + Environment.NewLine
                                  + "JOIN   AI_InvoiceIDS a ON f.InvoiceID=a.InvoiceID" + Environment.NewLine
-                                 + "WHERE  f.CreateDate  > " + lastCutoffDateString + Environment.NewLine
-                                 + "AND    f.CreateDate <= " + currentCutoffDateString, _Connection);
+                                 + "WHERE  f.CreateDate  > " + oldestCutoffDateString + Environment.NewLine
+                                 + "AND    f.CreateDate <= " + latestCutoffDateString, _Connection);
             ExecuteNonQuery(cmd, _regularTimeoutInSeconds);
 
             // Fulfills not yet invoiced are chosen by their own CreateDate alone.
@@ -225,8 +225,8 @@ namespace da_DataProcessAPP
                                  + "SELECT f.FulfillID" + Environment.NewLine
                                  + "FROM   SOFulfills    f" + Environment.NewLine
                                  + "WHERE  f.InvoiceID IS NULL" + Environment.NewLine
-                                 + "AND    f.CreateDate  > " + lastCutoffDateString + Environment.NewLine
-                                 + "AND    f.CreateDate <= " + currentCutoffDateString, _Connection);
+                                 + "AND    f.CreateDate  > " + oldestCutoffDateString + Environment.NewLine
+                                 + "AND    f.CreateDate <= " + latestCutoffDateString, _Connection);
             ExecuteNonQuery(cmd, _regularTimeoutInSeconds);
 
 
@@ -334,7 +334,7 @@ namespace da_DataProcessAPP
 
             // The timeout flag is checked only after every command has been attempted. A timeout
             // on any earlier step therefore still fails the whole setup here, with
-            // _analyticsteardownRequired already set.
+            // _analyticsTeardownRequired already set.
             if (_timedOutOnSQLExecution)
                 {
                 throw new System.ApplicationException("Analytics process setup encountered a timeout on one of the SQL commands!");

@@ -247,40 +247,40 @@ namespace da_DataProcessAPP
         /// </summary>
         private void PrepareTraceInstruments()
         {
-            SqlCommand cmdCreate = null;
+            SqlCommand cmdDrop = null;
 
             // The type = 'U' check limits the drop to user tables, so a view or other object with
             // the same name is left alone and no error is raised.
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TracePPH]') AND type=N'U') DROP TABLE dbo.AI_TracePPH", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsEx]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsEx", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsExDist]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsExDist", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsExDist2]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsExDist2", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractBases]') AND type=N'U') DROP TABLE dbo.AI_TraceContractBases", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractOverages]') AND type=N'U') DROP TABLE dbo.AI_TraceContractOverages", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractOveragesForecasted]') AND type=N'U') DROP TABLE dbo.AI_TraceContractOveragesForecasted", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractBillings]') AND type=N'U') DROP TABLE dbo.AI_TraceContractBillings", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceMeterBase]') AND type=N'U') DROP TABLE dbo.AI_TraceMeterBase", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContBaseToDistribute]') AND type=N'U') DROP TABLE dbo.AI_TraceContBaseToDistribute", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceEquipBaseToDistribute]') AND type=N'U') DROP TABLE dbo.AI_TraceEquipBaseToDistribute", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContMeterGroupVolume]') AND type=N'U') DROP TABLE dbo.AI_TraceContMeterGroupVolume", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceEquipMGMeterCount]') AND type=N'U') DROP TABLE dbo.AI_TraceEquipMGMeterCount", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceInvoiceIDs]') AND type=N'U') DROP TABLE dbo.AI_TraceInvoiceIDs", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
-            cmdCreate = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceVoucherIDs]') AND type=N'U') DROP TABLE dbo.AI_TraceVoucherIDs", _Connection);
-            this.ExecuteNonQuery(cmdCreate, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TracePPH]') AND type=N'U') DROP TABLE dbo.AI_TracePPH", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsEx]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsEx", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsExDist]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsExDist", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceBillingsExDist2]') AND type=N'U') DROP TABLE dbo.AI_TraceBillingsExDist2", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractBases]') AND type=N'U') DROP TABLE dbo.AI_TraceContractBases", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractOverages]') AND type=N'U') DROP TABLE dbo.AI_TraceContractOverages", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractOveragesForecasted]') AND type=N'U') DROP TABLE dbo.AI_TraceContractOveragesForecasted", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContractBillings]') AND type=N'U') DROP TABLE dbo.AI_TraceContractBillings", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceMeterBase]') AND type=N'U') DROP TABLE dbo.AI_TraceMeterBase", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContBaseToDistribute]') AND type=N'U') DROP TABLE dbo.AI_TraceContBaseToDistribute", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceEquipBaseToDistribute]') AND type=N'U') DROP TABLE dbo.AI_TraceEquipBaseToDistribute", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceContMeterGroupVolume]') AND type=N'U') DROP TABLE dbo.AI_TraceContMeterGroupVolume", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceEquipMGMeterCount]') AND type=N'U') DROP TABLE dbo.AI_TraceEquipMGMeterCount", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceInvoiceIDs]') AND type=N'U') DROP TABLE dbo.AI_TraceInvoiceIDs", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
+            cmdDrop = new SqlCommand($"IF EXISTS (SELECT * FROM sys.objects WHERE object_id=OBJECT_ID(N'[dbo].[AI_TraceVoucherIDs]') AND type=N'U') DROP TABLE dbo.AI_TraceVoucherIDs", _Connection);
+            this.ExecuteNonQuery(cmdDrop, 100);
 
             // The pass counter resets only after every drop has succeeded. If a drop throws, the
             // counter keeps its previous value.
@@ -314,7 +314,7 @@ namespace da_DataProcessAPP
                 // setup.
                 try
                 {
-                    ServiceCallMetricSetup();
+                    ServiceCallMetricsSetup();
 
                     ServiceCallMetricsProcess();
                 }

@@ -261,7 +261,7 @@ namespace da_DataProcessAPP
             // Distribution keeps six decimal places, and this precision carries into the amount
             // multiplication in the distribution step. The EquipmentDetailID column is declared
             // but is not filled by the percentage insert.
-            SqlCommand cmdCreateLeaseAccrDistPer2 = new SqlCommand("---- Create the intermdiate tables required" + System.Environment.NewLine +
+            SqlCommand cmdCreateLeaseAccrDistPercent = new SqlCommand("---- Create the intermdiate tables required" + System.Environment.NewLine +
                                                                     "CREATE TABLE dbo.AI_LeaseAccrualDistributionPercentages (" + System.Environment.NewLine +
                                                                     "    AccrualID            INT," + System.Environment.NewLine +
                                                                     "    ContractDetailID     INT," + System.Environment.NewLine +
@@ -277,7 +277,7 @@ namespace da_DataProcessAPP
                                                                     "    AccrualDeptID        INT," + System.Environment.NewLine +
                                                                     "    Distribution DECIMAL(18,6)" + System.Environment.NewLine +
                                                                     ")", _Connection);
-            this.ExecuteNonQuery(cmdCreateLeaseAccrDistPer2);
+            this.ExecuteNonQuery(cmdCreateLeaseAccrDistPercent);
 
             // Amount is MONEY, so the value already rounded to two places is stored with its
             // four-place precision and is not rounded again. ParentItemID holds the equipment's
@@ -315,7 +315,7 @@ namespace da_DataProcessAPP
 
             // Every column except the dates, the rate and volume figures and BMGCnt is NOT NULL.
             // Any insert into this table must supply values for all of those columns, or it fails.
-            SqlCommand cmdCreateContBaseAcrualtoDistribute = new SqlCommand("CREATE TABLE dbo.AI_ContBaseAccrualToDistribute(" + System.Environment.NewLine +
+            SqlCommand cmdCreateContBaseAccrualToDistribute = new SqlCommand("CREATE TABLE dbo.AI_ContBaseAccrualToDistribute(" + System.Environment.NewLine +
                                                                        "    AccrualID int NOT NULL," + System.Environment.NewLine +
                                                                        "    ContractDetailID int NOT NULL," + System.Environment.NewLine +
                                                                        "    ContractID int NOT NULL," + System.Environment.NewLine +
@@ -333,13 +333,13 @@ namespace da_DataProcessAPP
                                                                        "    HasExpValues int NOT NULL," + System.Environment.NewLine +
                                                                        "    AvgMeterRate decimal(18, 6) NULL)",
                 this._Connection);
-            this.ExecuteNonQuery(cmdCreateContBaseAcrualtoDistribute, this._regularTimeoutInSeconds);
+            this.ExecuteNonQuery(cmdCreateContBaseAccrualToDistribute, this._regularTimeoutInSeconds);
 
-            SqlCommand cmdCreateContBaseAcrualtoDistributeIndex = new SqlCommand("CREATE NONCLUSTERED INDEX AI_ContBaseAccrualToDistribute ON dbo.AI_ContBaseAccrualToDistribute ( AccrualID ASC, ContractDetailID ASC, ContractID ASC, BaseAmount ASC )",
+            SqlCommand cmdCreateContBaseAccrualToDistributeIndex = new SqlCommand("CREATE NONCLUSTERED INDEX AI_ContBaseAccrualToDistribute ON dbo.AI_ContBaseAccrualToDistribute ( AccrualID ASC, ContractDetailID ASC, ContractID ASC, BaseAmount ASC )",
                                                                                 this._Connection);
             // The index and the table share one name. The drop in
             // ClearContractAccrualDetailTempTables removes both together.
-            this.ExecuteNonQuery(cmdCreateContBaseAcrualtoDistributeIndex, this._regularTimeoutInSeconds);
+            this.ExecuteNonQuery(cmdCreateContBaseAccrualToDistributeIndex, this._regularTimeoutInSeconds);
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace da_DataProcessAPP
                 if (progress != null)
                     progress.InitStage(0, "Removing work tables");
 
-                if (_analyticsteardownRequired)
+                if (_analyticsTeardownRequired)
                 {
                     DropCustomerTransactionTempTables();
 
@@ -93,7 +93,7 @@ namespace da_DataProcessAPP
                     {
                         DropAnalyticsTempTables();
                     }
-                    _analyticsteardownRequired = false;
+                    _analyticsTeardownRequired = false;
                 }
 
                 RemoveLinkedServerIfAdded();

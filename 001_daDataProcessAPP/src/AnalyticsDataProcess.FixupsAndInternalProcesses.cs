@@ -10,7 +10,7 @@ namespace da_DataProcessAPP {
 
     #region Fixups
 
-    private void PerfromAvaleraTxCodeIDFixups() {
+    private void PerformAvalaraTaxCodeIDFixups() {
 
       // Get the tax code ID
       int lf_Avalara;
@@ -69,13 +69,13 @@ WHERE  bc.TaxCodeID <> @Avalara
         SqlCommand fix_command = new SqlCommand(fix_query, _Connection);
         fix_command.CommandType = CommandType.Text;
 
-        SqlParameter fix1 = new SqlParameter();
-        fix1.ParameterName = "@Avalara";
+        SqlParameter avalaraParameter = new SqlParameter();
+        avalaraParameter.ParameterName = "@Avalara";
         // The ID is passed as a typed parameter here, while the count query embeds it as text.
         // Both must use the same lf_Avalara value.
-        fix1.Value = lf_Avalara;
-        fix1.SqlDbType = SqlDbType.Int;
-        fix_command.Parameters.Add(fix1);
+        avalaraParameter.Value = lf_Avalara;
+        avalaraParameter.SqlDbType = SqlDbType.Int;
+        fix_command.Parameters.Add(avalaraParameter);
 
         try {
           ExecuteNonQuery(fix_command);
@@ -124,11 +124,11 @@ WHERE  bc.TaxCodeID <> @Avalara
         SqlCommand fix_command = new SqlCommand(fix_query, _Connection);
         fix_command.CommandType = CommandType.Text;
 
-        SqlParameter fix1 = new SqlParameter();
-        fix1.ParameterName = "@Avalara";
-        fix1.Value = lf_Avalara;
-        fix1.SqlDbType = SqlDbType.Int;
-        fix_command.Parameters.Add(fix1);
+        SqlParameter avalaraParameter = new SqlParameter();
+        avalaraParameter.ParameterName = "@Avalara";
+        avalaraParameter.Value = lf_Avalara;
+        avalaraParameter.SqlDbType = SqlDbType.Int;
+        fix_command.Parameters.Add(avalaraParameter);
 
         try {
           ExecuteNonQuery(fix_command);
@@ -179,11 +179,11 @@ WHERE  be.TaxCodeID <> @Avalara
         SqlCommand fix_command = new SqlCommand(fix_query, _Connection);
         fix_command.CommandType = CommandType.Text;
 
-        SqlParameter fix1 = new SqlParameter();
-        fix1.ParameterName = "@Avalara";
-        fix1.Value = lf_Avalara;
-        fix1.SqlDbType = SqlDbType.Int;
-        fix_command.Parameters.Add(fix1);
+        SqlParameter avalaraParameter = new SqlParameter();
+        avalaraParameter.ParameterName = "@Avalara";
+        avalaraParameter.Value = lf_Avalara;
+        avalaraParameter.SqlDbType = SqlDbType.Int;
+        fix_command.Parameters.Add(avalaraParameter);
 
         try {
           ExecuteNonQuery(fix_command);
@@ -372,7 +372,7 @@ FROM   aidWorkInProgress";
 
       int pBaseDate = 0;
 
-      int yStart = 0;
+      int periodOfYear = 0;
 
       int pStart = 0;
       int pTemp = 0;
@@ -383,7 +383,7 @@ FROM   aidWorkInProgress";
       string FiscalPeriod = null;
       string FiscalYear = null;
       string FiscalQuarter = null;
-      string FiscalYearQuarter = null;
+      string CalendarQuarter = null;
       string begMonth = null;
       string endMonth = null;
 
@@ -428,8 +428,8 @@ FROM   aidWorkInProgress";
         pAEnd = (int)ExecuteScalar("SELECT MAX(Period) FROM GLJournal");
       } else {
         // Get start and end period
-        pAStart = ((int)vl_FiscalYear - 3) * 100 + 1;
-        pAEnd = ((int)vl_FiscalYear) * 100 + periodsInFiscalYear;
+        pAStart = (vl_FiscalYear - 3) * 100 + 1;
+        pAEnd = vl_FiscalYear * 100 + periodsInFiscalYear;
       }
 
       // Create periodic context table
@@ -453,10 +453,10 @@ FROM   aidWorkInProgress";
         while (pStart >= pAStart) {
 
           // Check end of fiscal year
-          yStart = (pStart - ((int)(pStart / 100) * 100));
+          periodOfYear = (pStart - (pStart / 100 * 100));
 
           FiscalPeriod = pStart.ToString();
-          FiscalYear = ((int)(pStart / 100)).ToString();
+          FiscalYear = (pStart / 100).ToString();
 
           // Get calendar dates
           procedureCommand = new SqlCommand("CoGetPeriodDates", _Connection);
@@ -523,11 +523,10 @@ FROM   aidWorkInProgress";
           adp.Fill(qInfo);
           // If no CoPostPeriods row matches begMonth, Rows[0] throws and the finally block runs.
           FiscalQuarter = (string)qInfo.Rows[0][0];
-          FiscalYearQuarter = (string)qInfo.Rows[0][1];
+          CalendarQuarter = (string)qInfo.Rows[0][1];
 
           // The FiscalYearQuarter column gets the year text joined with the two-digit quarter
-          // text, so 2024 and '03' give 202403. The FiscalYearQuarter variable holds the calendar
-          // quarter, which is why it goes into CalendarQuarter.
+          // text, so 2024 and '03' give 202403.
           procedureCommand = new SqlCommand("INSERT INTO AI_PeriodDetails ( FiscalPeriod," + Environment.NewLine +
             "                               FiscalYear," + Environment.NewLine +
             "                               FiscalQuarter," + Environment.NewLine +
@@ -539,19 +538,19 @@ FROM   aidWorkInProgress";
             "       " + FiscalYear + "," + Environment.NewLine +
             "       " + FiscalQuarter + "," + Environment.NewLine +
             "       " + FiscalYear + FiscalQuarter + "," + Environment.NewLine +
-            "       " + FiscalYearQuarter + "," + Environment.NewLine +
+            "       " + CalendarQuarter + "," + Environment.NewLine +
             "       '" + begMonth + "'," + Environment.NewLine +
             "       '" + endMonth + "')", _Connection);
           ExecuteNonQuery(procedureCommand);
 
           // Check period number
-          if (yStart > 1) {
+          if (periodOfYear > 1) {
             pStart = pStart - 1;
           } else {
             // This wraps to the last period of the previous year, e.g. 202101 becomes 202012 when
             // there are 12 periods. In an all-periods run, every year between MIN and MAX gets the
             // full set of periodsInFiscalYear periods.
-            pStart = ((int)(pStart / 100) - 1) * 100 + periodsInFiscalYear;
+            pStart = (pStart / 100 - 1) * 100 + periodsInFiscalYear;
           }
         }
 

@@ -16,7 +16,7 @@ namespace da_DataProcessAPP
         private void PopulateGLSubDetails_Direct(string SqlAfterDateFormatted, string SqlUntilDateFormatted) 
         {
             // Only manual journal postings are copied here. Inventory journals go through
-            // PopulateGLSubDetails_IC_Postjournal, which applies its own signs and splits.
+            // PopulateGLSubDetails_IC_PostJournal, which applies its own signs and splits.
             RecordInformationalText("Populate GL SubDetails for direct postings");
             // The two formatted arguments are pasted into the SQL text as they are, so each must
             // already be a complete SQL date literal, quotes included. The window is open at the
@@ -84,7 +84,7 @@ namespace da_DataProcessAPP
         /// table. Each statement joins down to ICJournalDetailBins, so a detail line produces one
         /// row per bin. Each statement also skips bins whose amount is zero.
         /// </summary>
-        private void PopulateGLSubDetails_IC_Postjournal()
+        private void PopulateGLSubDetails_IC_PostJournal()
         {
             // The variable is reused for all six statements, and each one is run before the next
             // is built.

@@ -17,7 +17,7 @@ namespace da_DataProcessAPP
             // partway leaves the earlier types inserted.
             RecordInformationalText("Populate GL SubDetails for PR_PostPayments");
             //Type 1 Net paycheck
-            SqlCommand SqlCms = new SqlCommand(@"-- Type 1 Net paycheck
+            SqlCommand command = new SqlCommand(@"-- Type 1 Net paycheck
 INSERT INTO " + AnalyticsReference + @".dbo.gldSubDetails (AccountID, DeptID, ItemID, ModelID,
                                      ParentModelID, EquipmentID, Amount, TransactionTypeID,
                                      Reference, Date, Period, BranchID,
@@ -68,10 +68,10 @@ JOIN  SHTransactionTypes tt ON p.TransactionTypeID = tt.TransactionTypeID", _Con
             // falling back to the detail's own group when the payment has none. The sum is negated
             // to offset the detail lines; details of 100 and 50 give one line of -150 on the
             // payment's GLID. Groups whose details sum to zero produce no line.
-            ExecuteNonQuery(SqlCms, _regularTimeoutInSeconds);
+            ExecuteNonQuery(command, _regularTimeoutInSeconds);
 
             //Type 2 Paycheck detail
-            SqlCms = new SqlCommand(@"-- Type 2 Paycheck detail
+            command = new SqlCommand(@"-- Type 2 Paycheck detail
 INSERT INTO " + AnalyticsReference + @".dbo.gldSubDetails (AccountID, DeptID, ItemID, ModelID,
                                      ParentModelID, EquipmentID, Amount, TransactionTypeID,
                                      Reference, Date, Period, BranchID,
@@ -121,10 +121,10 @@ JOIN  SHTransactionTypes tt ON p.TransactionTypeID = tt.TransactionTypeID", _Con
             // department, branch, division and group, so several details with the same keys
             // collapse into one line. A NULL in a key column still forms its own group. Keys that
             // net to zero are dropped.
-            ExecuteNonQuery(SqlCms, _regularTimeoutInSeconds);
+            ExecuteNonQuery(command, _regularTimeoutInSeconds);
 
             //Type 3 intercompany
-            SqlCms = new SqlCommand(@"-- Type 3 intercompany
+            command = new SqlCommand(@"-- Type 3 intercompany
 INSERT INTO " + AnalyticsReference + @".dbo.gldSubDetails (AccountID, DeptID, ItemID, ModelID,
                                      ParentModelID, EquipmentID, Amount, TransactionTypeID,
                                      Reference, Date, Period, BranchID,
@@ -178,10 +178,10 @@ JOIN  SHTransactionTypes tt ON p.TransactionTypeID = tt.TransactionTypeID", _Con
             // posts the positive sum to CashbookIntercompanyGLID in the cash book group and names
             // the detail group as the intercompany side. That balances the negated net line, which
             // also sits in the cash book group.
-            ExecuteNonQuery(SqlCms, _regularTimeoutInSeconds);
+            ExecuteNonQuery(command, _regularTimeoutInSeconds);
 
             //Type 4 intercompany
-            SqlCms = new SqlCommand(@"-- Type 4 intercompany
+            command = new SqlCommand(@"-- Type 4 intercompany
 INSERT INTO " + AnalyticsReference + @".dbo.gldSubDetails (AccountID, DeptID, ItemID, ModelID,
                                      ParentModelID, EquipmentID, Amount, TransactionTypeID,
                                      Reference, Date, Period, BranchID,
@@ -234,7 +234,7 @@ JOIN  SHTransactionTypes tt ON p.TransactionTypeID = tt.TransactionTypeID", _Con
             // counterpart. That offsets the positive type 2 detail lines in that group. With
             // details of 80 in group B paid from a cash book in group A, the lines are A: net -80
             // and +80, and B: detail +80 and -80, so each group nets to zero.
-            ExecuteNonQuery(SqlCms, _regularTimeoutInSeconds);
+            ExecuteNonQuery(command, _regularTimeoutInSeconds);
 
         }
     }

@@ -30,7 +30,7 @@ namespace da_DataProcessAPP
 
 				PopulateGLSubDetails_Direct(oldestFormattedCutoff, latestFormattedCutoff);
 
-				PopulateGLSubDetails_IC_Postjournal();
+				PopulateGLSubDetails_IC_PostJournal();
 
 				PopulateGLSubDetails_AP_PostVoucher(oldestFormattedCutoff, latestFormattedCutoff);
 

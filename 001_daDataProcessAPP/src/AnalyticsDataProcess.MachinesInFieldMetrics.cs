@@ -21,7 +21,7 @@ namespace da_DataProcessAPP
                 return;
             }
 
-            SqlCommand ccommand;
+            SqlCommand command;
 
             if( recordStep )
             {
@@ -30,19 +30,19 @@ namespace da_DataProcessAPP
 
             // Each drop is guarded by an existence check, so teardown can run repeatedly or after
             // a partial setup without failing.
-            ccommand = new SqlCommand( "IF EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='AI_EquipmentReadings')" + Environment.NewLine +
+            command = new SqlCommand( "IF EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='AI_EquipmentReadings')" + Environment.NewLine +
                                        "    DROP TABLE dbo.AI_EquipmentReadings", _Connection );
-            ExecuteNonQuery( ccommand, 30 );
+            ExecuteNonQuery( command, 30 );
 
-            ccommand = new SqlCommand( "IF EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='AI_MeterReadings')" + Environment.NewLine +
+            command = new SqlCommand( "IF EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='AI_MeterReadings')" + Environment.NewLine +
                                        "    DROP TABLE dbo.AI_MeterReadings", _Connection );
-            ExecuteNonQuery( ccommand, 30 );
+            ExecuteNonQuery( command, 30 );
 
             // The leading "----" line is a SQL comment and does not change what the batch does.
-            ccommand = new SqlCommand( "---- deprecated" + Environment.NewLine +
+            command = new SqlCommand( "---- deprecated" + Environment.NewLine +
                                        "IF EXISTS(SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='AI_Readings')" + Environment.NewLine +
                                        "    DROP TABLE dbo.AI_Readings", _Connection );
-            ExecuteNonQuery( ccommand, 30 );
+            ExecuteNonQuery( command, 30 );
 
             if( recordStep )
             {
@@ -94,7 +94,7 @@ namespace da_DataProcessAPP
         }
         private void MachinesInFieldMetricsProcess( DateTime currentTimestamp )
         {
-            SqlCommand ccommand;
+            SqlCommand command;
             string collectionDateWrapped;
             DateTime collectionDate;
             string processDateWrapped;
@@ -138,18 +138,18 @@ namespace da_DataProcessAPP
 
 
             // curious that the new procedure is scdMIFMetrics, while the old script uses scdMachinesInFieldMetrics
-            ccommand = new SqlCommand( "DELETE FROM scdMIFMetrics WHERE CollectionDate=" + collectionDateWrapped, _ConnectionDA );
-            ExecuteNonQuery( ccommand, 300 );
+            command = new SqlCommand( "DELETE FROM scdMIFMetrics WHERE CollectionDate=" + collectionDateWrapped, _ConnectionDA );
+            ExecuteNonQuery( command, 300 );
 
             // The old table is cleared for the same date too. Without this, the insert into it
             // further down would stack up duplicates on reruns.
-            ccommand = new SqlCommand( "---- deprecated" + Environment.NewLine +
+            command = new SqlCommand( "---- deprecated" + Environment.NewLine +
                                        "DELETE FROM scdMachinesInFieldMetrics WHERE CollectionDate=" + collectionDateWrapped, _ConnectionDA );
-            ExecuteNonQuery( ccommand, 300 );
+            ExecuteNonQuery( command, 300 );
 
 
             // Original SQL		- please keep this code
-            ccommand = new SqlCommand( "INSERT INTO scdMIFMetrics (CollectionDate," + Environment.NewLine +
+            command = new SqlCommand( "INSERT INTO scdMIFMetrics (CollectionDate," + Environment.NewLine +
                                        "                           BranchID," + Environment.NewLine +
                                        "                           DivisionID," + Environment.NewLine +
                                        "                           MakeID," + Environment.NewLine +
@@ -191,13 +191,13 @@ namespace da_DataProcessAPP
                                      _ConnectionDA );
             // The insert uses the configurable regular timeout, not the fixed 300 seconds of the
             // deletes, because the aggregate over contracts can run much longer.
-            ExecuteNonQuery( ccommand, _regularTimeoutInSeconds );
+            ExecuteNonQuery( command, _regularTimeoutInSeconds );
 
 
             // Join back to scdContracts and scdContractDetails is expensive.
 
             // original
-            ccommand = new SqlCommand( "---- deprecated" + Environment.NewLine +
+            command = new SqlCommand( "---- deprecated" + Environment.NewLine +
                                        "INSERT INTO scdMachinesInFieldMetrics (CollectionDate," + Environment.NewLine +
                                        "                                       BranchID," + Environment.NewLine +
                                        "                                       DivisionID," + Environment.NewLine +
@@ -249,7 +249,7 @@ namespace da_DataProcessAPP
                                        "AND    c.Terminated IS NULL" + Environment.NewLine +
                                        "GROUP BY e.BranchID, c.ContractCodeID, m.MakeID, m.ModelCategoryID, e.ModelID, c.CustomerID", 
                                      _ConnectionDA );
-            ExecuteNonQuery( ccommand, _regularTimeoutInSeconds );
+            ExecuteNonQuery( command, _regularTimeoutInSeconds );
             return;
         }
         private void MachinesInFieldMetricsTeardown( bool recordStep )

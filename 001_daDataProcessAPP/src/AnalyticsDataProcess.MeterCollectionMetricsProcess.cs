@@ -18,7 +18,7 @@ namespace da_DataProcessAPP
             string reportDate = null;
             string processDate = null;
             string thisMonth = null;
-            string endOfMonth = null;
+            string startOfNextMonth = null;
             string startOfMonthAfterNext = null;
             string strLowerBound = null;
             string strUpperBound = null;
@@ -52,7 +52,7 @@ namespace da_DataProcessAPP
             }
 
             // Every month filter below uses a half-open window from thisMonth up to, but not
-            // including, endOfMonth. All of these windows follow the adjusted report date, not the
+            // including, startOfNextMonth. All of these windows follow the adjusted report date, not the
             // clock.
             DateTime thisMonthT = new DateTime(reportDateT.Year, reportDateT.Month, 1);
             // These values are spliced into SQL as quoted literals, so each one carries its own
@@ -61,12 +61,11 @@ namespace da_DataProcessAPP
             reportDate = "'" + reportDateT.ToString("yyyy-MM-dd") + "'";
             processDate = "'" + currentTimestamp.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             thisMonth = "'" + thisMonthT.ToString("yyyy-MM-dd") + "'";
-            // Despite its name, endOfMonth is the first day of the next month and is always
-            // compared with "<". For a report date on the 20th, the window runs from the 1st of
-            // this month to the 1st of next month.
-            endOfMonth = "'" + thisMonthT.AddMonths(1).ToString("yyyy-MM-dd") + "'";
+            // startOfNextMonth is always compared with "<". For a report date on the 20th, the
+            // window runs from the 1st of this month to the 1st of next month.
+            startOfNextMonth = "'" + thisMonthT.AddMonths(1).ToString("yyyy-MM-dd") + "'";
             // startOfMonthAfterNext only stands in for a missing end date. It is always later than
-            // endOfMonth, so a contract with neither ExpDate nor EndDate fails the "ends before
+            // startOfNextMonth, so a contract with neither ExpDate nor EndDate fails the "ends before
             // month end" test.
             startOfMonthAfterNext = "'" + thisMonthT.AddMonths(2).ToString("yyyy-MM-dd") + "'";
 
@@ -117,9 +116,9 @@ namespace da_DataProcessAPP
                 "                        AND    ( c.Terminated IS NULL OR c.Terminated >= " + thisMonth + " )" + System.Environment.NewLine +
                 "                        AND    c.OverageBillingCycleID IS NOT NULL" + System.Environment.NewLine +
                 "                        AND    c.OverageNextBillingDate IS NOT NULL" + System.Environment.NewLine +
-                "                        AND    (   c.OverageNextBillingDate < " + endOfMonth + System.Environment.NewLine +
-                "                                OR (    c.OverageNextBillingDate >= " + endOfMonth + System.Environment.NewLine +
-                "                                    AND COALESCE(c.ExpDate, d.EndDate, " + startOfMonthAfterNext + ") < " + endOfMonth + System.Environment.NewLine +
+                "                        AND    (   c.OverageNextBillingDate < " + startOfNextMonth + System.Environment.NewLine +
+                "                                OR (    c.OverageNextBillingDate >= " + startOfNextMonth + System.Environment.NewLine +
+                "                                    AND COALESCE(c.ExpDate, d.EndDate, " + startOfMonthAfterNext + ") < " + startOfNextMonth + System.Environment.NewLine +
                 "                                   )" + System.Environment.NewLine +
                 "                               )" + System.Environment.NewLine +
                 "                        AND    DATEADD(d, -1, COALESCE(d.EndDate, c.ExpDate, '1/1/2999')) > c.OverageLastBillingDate" + System.Environment.NewLine +
@@ -171,9 +170,9 @@ namespace da_DataProcessAPP
                 "         AND    ( c.Terminated IS NULL OR c.Terminated >= " + thisMonth + " )" + System.Environment.NewLine +
                 "         AND    c.OverageBillingCycleID IS NOT NULL" + System.Environment.NewLine +
                 "         AND    c.OverageNextBillingDate IS NOT NULL" + System.Environment.NewLine +
-                "         AND    (   c.OverageNextBillingDate < " + endOfMonth + System.Environment.NewLine +
-                "                 OR (    c.OverageNextBillingDate >= " + endOfMonth + System.Environment.NewLine +
-                "                     AND COALESCE(c.ExpDate, d.EndDate, " + startOfMonthAfterNext + ") < " + endOfMonth + System.Environment.NewLine +
+                "         AND    (   c.OverageNextBillingDate < " + startOfNextMonth + System.Environment.NewLine +
+                "                 OR (    c.OverageNextBillingDate >= " + startOfNextMonth + System.Environment.NewLine +
+                "                     AND COALESCE(c.ExpDate, d.EndDate, " + startOfMonthAfterNext + ") < " + startOfNextMonth + System.Environment.NewLine +
                 "                    )" + System.Environment.NewLine +
                 "                )" + System.Environment.NewLine +
                 "         AND    DATEADD(d, -1, COALESCE(d.EndDate, c.ExpDate, '1/1/2999')) > c.OverageLastBillingDate" + System.Environment.NewLine +
@@ -181,7 +180,7 @@ namespace da_DataProcessAPP
                 "       )                    a  ON m.MeterID=a.MeterID" + System.Environment.NewLine +
                 "WHERE  bc.Void = 0" + System.Environment.NewLine +
                 "AND    i.Date >= " + thisMonth + System.Environment.NewLine +
-                "AND    i.Date <  " + endOfMonth + System.Environment.NewLine +
+                "AND    i.Date <  " + startOfNextMonth + System.Environment.NewLine +
                 "AND    bm.EndMeterReadingID IS NOT NULL", this._Connection);
             ExecuteNonQuery(sqlCommand, _regularTimeoutInSeconds);
 
@@ -367,18 +366,18 @@ namespace da_DataProcessAPP
                 "                  WHERE  m.IsValid=1" + System.Environment.NewLine +
                 "                  AND    m.IsValidForBilling=1" + System.Environment.NewLine +
                 "                  AND    g.ReadingDate >= " + thisMonth + System.Environment.NewLine +
-                "                  AND    g.ReadingDate <  " + endOfMonth + System.Environment.NewLine +
+                "                  AND    g.ReadingDate <  " + startOfNextMonth + System.Environment.NewLine +
                 "                  GROUP BY m.MeterID" + System.Environment.NewLine +
                 "                )                    r  ON cdm.MeterID=r.MeterID" + System.Environment.NewLine +
                 "LEFT OUTER JOIN MTMeterReadings      rr ON rr.MeterReadingID = r.MeterReadingID" + System.Environment.NewLine +
                 "LEFT OUTER JOIN MTMeterReadingGroups rg ON rg.MeterReadingGroupID = rr.MeterReadingGroupID" + System.Environment.NewLine +
                 "WHERE  ( c.ExpDate IS NULL OR c.ExpDate > " + thisMonth + " )" + System.Environment.NewLine +
                 "AND    ( c.Terminated IS NULL OR c.Terminated >= " + thisMonth + " )" + System.Environment.NewLine +
-                "AND    ISNULL(d.StartDate, c.StartDate) < " + endOfMonth + System.Environment.NewLine +
+                "AND    ISNULL(d.StartDate, c.StartDate) < " + startOfNextMonth + System.Environment.NewLine +
                 "AND    COALESCE(d.EndDate, c.expDate, DateAdd(d, 1, " + thisMonth + ")) >= " + thisMonth + System.Environment.NewLine +
                 "AND    c.OverageNextBillingDate IS NOT NULL" + System.Environment.NewLine +
                 "AND    c.OverageBillingCycleID IS NOT NULL" + System.Environment.NewLine +
-                "AND    c.OverageNextBillingDate < " + endOfMonth + System.Environment.NewLine +
+                "AND    c.OverageNextBillingDate < " + startOfNextMonth + System.Environment.NewLine +
                 "AND    ( rg.ReadingDate IS NULL OR rr.WasUsedForBilling = 0 OR NOT(rg.ReadingDate BETWEEN DATEADD(d, -" + toleranceBefore.ToString() + ", c.OverageNextBillingDate) AND DATEADD(d, " + toleranceAfter.ToString() + ", c.OverageNextBillingDate)) )" + System.Environment.NewLine +
                 "AND    LEN(LTRIM(RTRIM(m.MeterFormula))) = 0",
                 this._Connection);
@@ -427,7 +426,7 @@ namespace da_DataProcessAPP
                 "JOIN   MTMeters             m  ON m.MeterID=bm.MeterID" + System.Environment.NewLine +
                 "WHERE  bc.Void = 0" + System.Environment.NewLine +
                 "AND    i.Date >= " + thisMonth + System.Environment.NewLine +
-                "AND    i.Date <  " + endOfMonth + System.Environment.NewLine +
+                "AND    i.Date <  " + startOfNextMonth + System.Environment.NewLine +
                 "AND    bm.EndMeterReadingID IS NOT NULL",
                 this._Connection);
             ExecuteNonQuery(sqlCommand, _regularTimeoutInSeconds);

@@ -527,8 +527,8 @@ namespace da_DataProcessAPP
         {
             // The cutoffs are formatted as quoted SQL date literals once and then passed on to the
             // steps that build SQL text.
-            string oldestCutOffAFriendly = "'" + oldestCutOff.ToString(_DatabaseDatetimeFormat) + "'";
-            string latestCutOffAFriendly = "'" + latestCutOff.ToString(_DatabaseDatetimeFormat) + "'";
+            string oldestFormattedCutoff = "'" + oldestCutOff.ToString(_DatabaseDatetimeFormat) + "'";
+            string latestFormattedCutoff = "'" + latestCutOff.ToString(_DatabaseDatetimeFormat) + "'";
 
             RecordProcessStep("Refresh Analytics Data");
 
@@ -548,15 +548,15 @@ namespace da_DataProcessAPP
             GetIntervalPeriods(progress);
 
             // New records are pushed before updates are applied to them.
-            PushNewBackingRecords(progress, oldestCutOffAFriendly, latestCutOffAFriendly);
+            PushNewBackingRecords(progress, oldestFormattedCutoff, latestFormattedCutoff);
             PushBackingRecordUpdates(progress);
 
-            HandleMergedCustomers(progress, oldestCutOffAFriendly, latestCutOffAFriendly);
+            HandleMergedCustomers(progress, oldestFormattedCutoff, latestFormattedCutoff);
 
-            CreateGLTransactionSubDetailTempTables(oldestCutOffAFriendly, latestCutOffAFriendly);
+            CreateGLTransactionSubDetailTempTables(oldestFormattedCutoff, latestFormattedCutoff);
 
             GetContractBaseBillingDetails(progress, oldestCutOff, latestCutOff);
-            PopulateGLTransactionSubDetails(progress, oldestCutOffAFriendly, latestCutOffAFriendly);
+            PopulateGLTransactionSubDetails(progress, oldestFormattedCutoff, latestFormattedCutoff);
 
             // Customer transactions are added before RefreshCustomerTransactionInfo, which updates
             // and classifies those rows.

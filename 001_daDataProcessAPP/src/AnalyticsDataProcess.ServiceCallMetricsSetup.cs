@@ -10,7 +10,7 @@ namespace da_DataProcessAPP
         /// readings per call and estimate missing ones. Each statement runs on _Connection with a
         /// 30-second timeout.
         /// </summary>
-        private void ServiceCallMetricSetup()
+        private void ServiceCallMetricsSetup()
         {
             SqlCommand SQL = null;
 

@@ -75,7 +75,7 @@ namespace da_DataProcessAPP
 
 		private bool _determineRecordsAffected;
 		private bool _addedLinkedServerDefinition = false;
-		private bool _analyticsteardownRequired = false;
+		private bool _analyticsTeardownRequired = false;
 		private bool _timedOutOnSQLExecution = false;
 
 		private int _recordsAffected;
@@ -1166,7 +1166,7 @@ namespace da_DataProcessAPP
 			RecordInformationalText( "Performing pre-analytics updates..." );
 
 			// Find, update and move records with 'Partial' in AvalaraTxCodeID to TaxScheduleID.
-			PerfromAvaleraTxCodeIDFixups();
+			PerformAvalaraTaxCodeIDFixups();
 			
 			RecordInformationalText( "Completed pre-analytics updates." );
 		}

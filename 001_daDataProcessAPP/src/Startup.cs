@@ -92,7 +92,7 @@ namespace da_DataProcessAPP
 									DG.Common.Utils.Encryption.Legacy.UnMangle("ÅäòÞòt\u00A0ÆáÜ§è\u00A0ÞðÊî@ôÐå@óàåÆéÌéÊä@æÒìÊ.")),
 							DG.Environment.Common.ExecutingAppName))
 			{
-				DisplayorRecordMessage("Unable to connect to sql server...", fromCommandLine);
+				DisplayOrRecordMessage("Unable to connect to sql server...", fromCommandLine);
 				return false;
 			}
 
@@ -116,7 +116,7 @@ namespace da_DataProcessAPP
                                                                         sqlPassword,
 																					DG.Environment.Common.ExecutingAppName))
 			{
-				DisplayorRecordMessage("Unable to connect to company database...", fromCommandLine);
+				DisplayOrRecordMessage("Unable to connect to company database...", fromCommandLine);
 				return false;
 			}
 
@@ -132,7 +132,7 @@ namespace da_DataProcessAPP
 			}
 			catch (ApplicationCompliance.VersionCompatibilityException ex)
 			{
-			  DisplayorRecordMessage(ex.Message, fromCommandLine);
+			  DisplayOrRecordMessage(ex.Message, fromCommandLine);
 			  return false;
 			}
 			
@@ -170,7 +170,7 @@ namespace da_DataProcessAPP
 				if (oResults.FieldValueIsNull("AnalyticsServer") || oResults.FieldValueIsNull("AnalyticsDatabase") ||
 				    (oResults.FieldValueString("AnalyticsServer").Length == 0) || (oResults.FieldValueString("AnalyticsDatabase").Length == 0))
 				{
-					DisplayorRecordMessage("Digital Analytics has not been configured for the selected database!", fromCommandLine);
+					DisplayOrRecordMessage("Digital Analytics has not been configured for the selected database!", fromCommandLine);
 					success = false;
 				}
 				else
@@ -236,14 +236,14 @@ namespace da_DataProcessAPP
 					}
 					else
 					{
-						DisplayorRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
+						DisplayOrRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
 					}
 
 					DG.DB.Connection.CloseResults(oResults);
 				}
 				else
 				{
-					DisplayorRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
+					DisplayOrRecordMessage("Login failed: Invalid user name or password!", fromCommandLine);
 				}
 			}
 			catch
@@ -271,10 +271,10 @@ namespace da_DataProcessAPP
 		private static void LaunchApp(System.Drawing.Icon appIcon, bool fromCommandLine, bool connectionTest)
 		{
 			// insure that the applicable components exist
-			AnalyticsDataProcess analyticsDigest = null;
+			AnalyticsDataProcess analyticsProcess = null;
 			try
 			{
-				analyticsDigest = new AnalyticsDataProcess(DG.Environment.Common.SqlServerName,
+				analyticsProcess = new AnalyticsDataProcess(DG.Environment.Common.SqlServerName,
 																															 DG.Environment.Common.CompanyDatabase,
 																															 _analyticsServerName,
 																															  _analyticsDatabaseName,
@@ -290,7 +290,7 @@ namespace da_DataProcessAPP
 			}
 
 			// The stored procedures are checked before both a connection test and a full run.
-			if (!analyticsDigest.DealerConnectionProceduresDefined())
+			if (!analyticsProcess.DealerConnectionProceduresDefined())
 			{
 				throw new System.ApplicationException("Internal: dealer connection stored procedures unexpectedly missing!");
 			}
@@ -303,7 +303,7 @@ namespace da_DataProcessAPP
 			}
 
 			// set work in progress and guarantee its clearing
-			analyticsDigest.SetWorkInProgress();
+			analyticsProcess.SetWorkInProgress();
 			try
 			{
 				string dataProcessInformation = "This application will populate the associated Digital Analytics database" + System.Environment.NewLine +
@@ -318,7 +318,7 @@ namespace da_DataProcessAPP
 						System.String elapsedTime = null;
 						try
 						{
-							analyticsDigest.PerformDataProcess(ref elapsedTime, null);
+							analyticsProcess.PerformDataProcess(ref elapsedTime, null);
 						}
 						catch (System.Exception ex)
 						{
@@ -339,7 +339,7 @@ namespace da_DataProcessAPP
 					{
 						try
 						{
-							analyticsDigest.PerformDataProcess(ref elapsedTime, progress);
+							analyticsProcess.PerformDataProcess(ref elapsedTime, progress);
 						}
 						catch (System.Exception ex)
 						{
@@ -367,7 +367,7 @@ namespace da_DataProcessAPP
 					{
 						// fromCommandLine is always false in this branch, so this shows a message
 						// box.
-						DisplayorRecordMessage("Digital Analytics Data Process completed: " + elapsedTime, fromCommandLine);
+						DisplayOrRecordMessage("Digital Analytics Data Process completed: " + elapsedTime, fromCommandLine);
 					}
 
 					// close progress
@@ -386,7 +386,7 @@ namespace da_DataProcessAPP
 			}
 			finally
 			{
-				analyticsDigest.ClearWorkInProgress();
+				analyticsProcess.ClearWorkInProgress();
 			}
 		}
 
@@ -440,7 +440,7 @@ namespace da_DataProcessAPP
 		/// Makes up to 3 attempts while OpenConnection returns false. An exception ends the loop at
 		/// once with no further attempts.
 		/// </summary>
-		public static void Reconnect(bool useWindowsAuthentication, bool useCompanyDatabae)
+		public static void Reconnect(bool useWindowsAuthentication, bool useCompanyDatabase)
 		{
 			//-- Try and establish a connection 3 times --
 			var retryCount = 3;
@@ -462,13 +462,13 @@ namespace da_DataProcessAPP
 					{
 						// Windows authentication passes "UseWA" with an empty password in place of
 						// SQL credentials.
-						bConnected = DG.DB.Connection.OpenConnection(DG.Environment.Common.SqlServerName, (useCompanyDatabae ? DG.Environment.Common.CompanyDatabase :
+						bConnected = DG.DB.Connection.OpenConnection(DG.Environment.Common.SqlServerName, (useCompanyDatabase ? DG.Environment.Common.CompanyDatabase :
 								DG.Environment.Common.SystemDatabaseName), "UseWA", "", DG.Environment.Common.ExecutingAppName);
 					}
 					else
 					{
 						bConnected = DG.DB.Connection.OpenConnection(DG.Environment.Common.SqlServerName,
-									(useCompanyDatabae ? DG.Environment.Common.CompanyDatabase : DG.Environment.Common.SystemDatabaseName),
+									(useCompanyDatabase ? DG.Environment.Common.CompanyDatabase : DG.Environment.Common.SystemDatabaseName),
 									DG.Environment.Common.SqlUserName,
 									DG.Common.Utils.Encryption.Legacy.SimpleCrypt(
 										DG.Environment.Common.CurrentEncType,
@@ -489,7 +489,7 @@ namespace da_DataProcessAPP
 			}
 		}
 
-		private static void DisplayorRecordMessage(string message, bool fromCommandLine)
+		private static void DisplayOrRecordMessage(string message, bool fromCommandLine)
 		{
 			if (fromCommandLine)
 			{
