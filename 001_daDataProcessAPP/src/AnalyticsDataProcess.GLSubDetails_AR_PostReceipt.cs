@@ -121,8 +121,9 @@ AND   r.SubType = ''", _Connection);
 
             // Only receipts with a nonzero Unapplied amount, a Type other than 'AD' and an empty
             // SubType get this line. A NULL SubType fails the = '' test, so such receipts are
-            // skipped. The amount is not negated, so it takes the sign opposite the Type 1 cash line. Branch,
-            // division and group come from the receipt header, not from a distribution.
+            // skipped. The amount is not negated, so it takes the sign opposite the Type 1 cash
+            // line. Branch, division and group come from the receipt header, not from a
+            // distribution.
             ExecuteNonQuery(cmd, _regularTimeoutInSeconds);
 
             // Type 3 ... applied/unapplied

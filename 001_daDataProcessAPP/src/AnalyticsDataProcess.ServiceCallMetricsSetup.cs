@@ -107,8 +107,9 @@ namespace da_DataProcessAPP
                                  "    RETURN CONVERT(VARCHAR(20), @MeterActual) + ':'+@MeterActualMeters;" + Environment.NewLine +
                                  "END", _Connection);
             // Returns "total:types" for one call and one meter category. It sums Actual over
-            // the call's non-null real and estimated readings in AI_MeterReadings and lists their meter types with ", ". For
-            // example, readings 120 and 30 on types A and B give "150.0000:A, B". With no matching
+            // the call's non-null real and estimated readings in AI_MeterReadings and lists their
+            // meter types with ", ". For example, readings 120 and 30 on types A and B give
+            // "150.0000:A, B". With no matching
             // rows, @MeterActual stays NULL and the concatenated result is NULL.
             ExecuteNonQuery(SQL, 30);
 

@@ -68,8 +68,8 @@ namespace da_ConfigureAPP
 					}
 				}
                 
-                // The reset clears old errors and disables Execute, and Restore unless a run failed. Execute is enabled
-                // again only after the file has been read without error.
+                // The reset clears old errors and disables Execute, and Restore unless a run
+                // failed. Execute is enabled again only after the file has been read without error.
                 this.ResetForm();
 				this.txtFilePath.Text = Path.GetDirectoryName( strFilePath );
 				this.txtFileName.Text = Path.GetFileName( strFilePath );
