@@ -606,7 +606,6 @@ namespace da_ConfigureAPP
       }
 
       // Sorted in the order to run.
-      objScripts.Sort( delegate( SQLScriptInfo s1, SQLScriptInfo s2 ) { return s2.Ordinal.CompareTo( s1.Ordinal ); } );
       objScripts.Sort( delegate( SQLScriptInfo s1, SQLScriptInfo s2 ) { int c = s2.Component.CompareTo( s1.Component ); return c != 0 ? c : s2.Ordinal.CompareTo( s1.Ordinal ); } );
 
       // Return true if any scripts.

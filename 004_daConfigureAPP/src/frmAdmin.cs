@@ -1464,7 +1464,7 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 					_bAnalyticsDatabaseCreated = false;
 					try
 					{
-						database_created = ActuallyCreateDigitalAnalyticsDatabase(aiSql, aiDatabase, s_iFiscalPeriodCount);
+						ActuallyCreateDigitalAnalyticsDatabase(aiSql, aiDatabase, s_iFiscalPeriodCount);
 					}
 					finally
 					{
