@@ -267,6 +267,19 @@ FROM   aidWorkInProgress";
             throw new System.ApplicationException("Failed to define linked analytics database!" + Environment.NewLine + ae.Message, ae);
           }
         }
+        // The item push reads the source tables through eautomateReference on the analytics
+        // connection, inside its transaction, so the analytics server needs the source server too.
+        SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM master..sysservers WHERE srvname=@server", _ConnectionDA);
+        cmd.Parameters.AddWithValue("@server", _serverNameEA);
+        if ((int)cmd.ExecuteScalar() == 0) {
+          cmd.CommandText = "EXEC sp_addlinkedserver @server=@server, @srvproduct='SQL Server'";
+          try {
+            ExecuteNonQuery(cmd);
+            _addedLinkedServerDefinitionDA = true;
+          } catch (Exception ae) {
+            throw new System.ApplicationException("Failed to define linked company database!" + Environment.NewLine + ae.Message, ae);
+          }
+        }
       }
     }
 
@@ -280,6 +293,16 @@ FROM   aidWorkInProgress";
           _addedLinkedServerDefinition = false;
         } catch (Exception de) {
           throw new System.ApplicationException("Failed to remove linked analytics database!" + Environment.NewLine + de.Message, de);
+        }
+      }
+      if (_addedLinkedServerDefinitionDA && !_timedOutOnSQLExecution) {
+        SqlCommand cmd = new SqlCommand("EXEC sp_dropserver @server=@server", _ConnectionDA);
+        cmd.Parameters.AddWithValue("@server", _serverNameEA);
+        try {
+          ExecuteNonQuery(cmd);
+          _addedLinkedServerDefinitionDA = false;
+        } catch (Exception de) {
+          throw new System.ApplicationException("Failed to remove linked company database!" + Environment.NewLine + de.Message, de);
         }
       }
     }

@@ -156,13 +156,13 @@ namespace da_DataProcessAPP
             "       a.UseBaseOutCost = e.UseBaseOutCost," + Environment.NewLine +
             "       a.BaseOutCost = e.BaseOutCost," + Environment.NewLine +
             "       a.LastUpdate = e.LastUpdate" + Environment.NewLine +
-            "FROM   " + AnalyticsReference + ".dbo.icdItems a" + Environment.NewLine +
-            "JOIN            ICItems          e ON a.ItemID = e.ItemID" + Environment.NewLine +
-            "JOIN            ICUnits          u ON e.UMID = u.ID" + Environment.NewLine +
-            "JOIN            ICCategories     t ON e.CategoryID=t.CategoryID" + Environment.NewLine +
-            "LEFT OUTER JOIN ICInventoryCodes c ON e.InventoryCodeID=c.InventoryCodeID" + Environment.NewLine +
-            "LEFT OUTER JOIN ICServiceCodes   s ON e.ServiceCodeID=s.ServiceCodeID" + Environment.NewLine +
-            "LEFT OUTER JOIN ICEquipmentCodes q ON e.EquipmentCodeID=q.EquipmentCodeID" + Environment.NewLine +
+            "FROM   icdItems a" + Environment.NewLine +
+            "JOIN            " + eautomateReference + "ICItems          e ON a.ItemID = e.ItemID" + Environment.NewLine +
+            "JOIN            " + eautomateReference + "ICUnits          u ON e.UMID = u.ID" + Environment.NewLine +
+            "JOIN            " + eautomateReference + "ICCategories     t ON e.CategoryID=t.CategoryID" + Environment.NewLine +
+            "LEFT OUTER JOIN " + eautomateReference + "ICInventoryCodes c ON e.InventoryCodeID=c.InventoryCodeID" + Environment.NewLine +
+            "LEFT OUTER JOIN " + eautomateReference + "ICServiceCodes   s ON e.ServiceCodeID=s.ServiceCodeID" + Environment.NewLine +
+            "LEFT OUTER JOIN " + eautomateReference + "ICEquipmentCodes q ON e.EquipmentCodeID=q.EquipmentCodeID" + Environment.NewLine +
             "WHERE  (   a.Item <> e.Item" + Environment.NewLine +
             "        OR a.Description <> e.Description" + Environment.NewLine +
             "        OR a.CategoryID <> e.CategoryID" + Environment.NewLine +
@@ -188,13 +188,13 @@ namespace da_DataProcessAPP
             "        OR a.LastUpdate <> e.LastUpdate" + Environment.NewLine +
             "        OR a.EquipmentCode <> q.EquipmentCode" + Environment.NewLine +
             "        OR a.EquipmentCodeDescription <> q.Description" + Environment.NewLine +
-            "       )", _Connection);
+            "       )", _ConnectionDA, txn);
         // Only rows where at least one compared column differs are rewritten. Unchanged rows are
         // left alone. Category, InventoryCode and ServiceCode text are copied but not compared.
         ExecuteNonQuery(create, _regularTimeoutInSeconds);
 
         // add new items
-        create = new SqlCommand("INSERT INTO " + AnalyticsReference + ".dbo.icdItems (ItemID," + Environment.NewLine +
+        create = new SqlCommand("INSERT INTO icdItems (ItemID," + Environment.NewLine +
             "                                               Item," + Environment.NewLine +
             "                                               Description," + Environment.NewLine +
             "                                               Type," + Environment.NewLine +
@@ -260,14 +260,14 @@ namespace da_DataProcessAPP
             "       e.LastUpdate," + Environment.NewLine +
             "       e.UseBaseOutCost," + Environment.NewLine +
             "       e.BaseOutCost" + Environment.NewLine +
-            "FROM      ICItems          e" + Environment.NewLine +
-            "JOIN      ICUnits          u ON u.ID=e.UMID" + Environment.NewLine +
-            "JOIN      ICCategories     a ON e.CategoryID=a.CategoryID" + Environment.NewLine +
-            "LEFT JOIN ICInventoryCodes c ON e.InventoryCodeID=c.InventoryCodeID" + Environment.NewLine +
-            "LEFT JOIN ICServiceCodes   s ON e.ServiceCodeID=s.ServiceCodeID" + Environment.NewLine +
-            "LEFT JOIN ICEquipmentCodes q ON e.EquipmentCodeID=q.EquipmentCodeID" + Environment.NewLine +
-            "LEFT JOIN " + AnalyticsReference + ".dbo.icdItems i ON e.ItemID=i.ItemID" + Environment.NewLine +
-            "WHERE  i.ItemID IS NULL", _Connection);
+            "FROM      " + eautomateReference + "ICItems          e" + Environment.NewLine +
+            "JOIN      " + eautomateReference + "ICUnits          u ON u.ID=e.UMID" + Environment.NewLine +
+            "JOIN      " + eautomateReference + "ICCategories     a ON e.CategoryID=a.CategoryID" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "ICInventoryCodes c ON e.InventoryCodeID=c.InventoryCodeID" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "ICServiceCodes   s ON e.ServiceCodeID=s.ServiceCodeID" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "ICEquipmentCodes q ON e.EquipmentCodeID=q.EquipmentCodeID" + Environment.NewLine +
+            "LEFT JOIN icdItems         i ON e.ItemID=i.ItemID" + Environment.NewLine +
+            "WHERE  i.ItemID IS NULL", _ConnectionDA, txn);
         // New items are the ICItems rows whose ItemID is not yet in analytics. Because ICUnits and
         // ICCategories are inner joins, an item without a matching unit or category is not added.
         // Type is 'E' when an equipment code is set, otherwise the service code's Category,
@@ -276,12 +276,12 @@ namespace da_DataProcessAPP
 
         // Remove Merged Item Backing Records
         sql = "SELECT a.ItemID, m.MergeIntoID, a.Item" + Environment.NewLine +
-            "FROM      " + AnalyticsReference + ".dbo.icdItems a" + Environment.NewLine +
-            "LEFT JOIN ICItems                     e ON a.ItemID=e.ItemID" + Environment.NewLine +
-            "LEFT JOIN CoMergeHistory              m ON a.ItemID=m.MergeID" + Environment.NewLine +
+            "FROM      icdItems a" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "ICItems        e ON a.ItemID=e.ItemID" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "CoMergeHistory m ON a.ItemID=m.MergeID" + Environment.NewLine +
             "                                       AND m.TableName='ICItems'" + Environment.NewLine +
-            "LEFT JOIN ICItems                     i ON m.MergeIntoID=i.ItemID" + Environment.NewLine +
-            "LEFT JOIN " + AnalyticsReference + ".dbo.icdItems x ON i.ItemID=x.ItemID" + Environment.NewLine +
+            "LEFT JOIN " + eautomateReference + "ICItems        i ON m.MergeIntoID=i.ItemID" + Environment.NewLine +
+            "LEFT JOIN icdItems                    x ON i.ItemID=x.ItemID" + Environment.NewLine +
             "WHERE  a.ItemID > 0" + Environment.NewLine +
             "AND    e.ItemID IS NULL" + Environment.NewLine +
             "AND    m.MergeID IS NOT NULL" + Environment.NewLine +
@@ -291,7 +291,7 @@ namespace da_DataProcessAPP
         // A merged row is an analytics item that is gone from ICItems but has merge history, and
         // whose target exists both in ICItems and in analytics. Rows are ordered by merge date, so
         // a chain such as 5 into 8 and then 8 into 9 is applied in the order the merges happened.
-        try { tblMerged = ExecuteSelectQuery(sql, false, _regularTimeoutInSeconds); }
+        try { tblMerged = ExecuteSelectQuery(sql, true, _regularTimeoutInSeconds, txn); }
         catch (Exception ex) { throw new ApplicationException("failed to retrieve list of item merges: " + ex.Message, ex); }
         if (tblMerged.Rows.Count > 0)
         {

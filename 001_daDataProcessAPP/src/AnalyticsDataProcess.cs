@@ -75,6 +75,7 @@ namespace da_DataProcessAPP
 
 		private bool _determineRecordsAffected;
 		private bool _addedLinkedServerDefinition = false;
+		private bool _addedLinkedServerDefinitionDA = false;
 		private bool _analyticsTeardownRequired = false;
 		private bool _timedOutOnSQLExecution = false;
 
