@@ -191,19 +191,18 @@ namespace da_DataProcessAPP {
                                          "        OR a.LastUpdate <> e.LastUpdate )", _Connection);
                 ExecuteNonQuery(command,_regularTimeoutInSeconds);
 
-                // The target MeterTypeCategory column is filled from the category table's ID
-                // column.
                 command = new SqlCommand("UPDATE a" + Environment.NewLine +
                                          "SET    a.MeterType = e.MeterType," + Environment.NewLine +
                                          "       a.Description = e.Description," + Environment.NewLine +
                                          "       a.MeterTypeCategoryID = e.MeterTypeCategoryID," + Environment.NewLine +
-                                         "       a.MeterTypeCategory = c.MeterTypeCategoryID" + Environment.NewLine +
+                                         "       a.MeterTypeCategory = c.MeterTypeCategory" + Environment.NewLine +
                                          "FROM   " + AnalyticsReference + ".dbo.mtdMeterTypes a" + Environment.NewLine +
                                          "JOIN   MTMeterTypes          e ON a.MeterTypeID=e.MeterTypeID" + Environment.NewLine +
                                          "JOIN   MTMeterTypeCategories c ON e.MeterTypeCategoryID=c.MeterTypeCategoryID" + Environment.NewLine +
                                          "WHERE  (   a.MeterType <> e.MeterType" + Environment.NewLine +
                                          "        OR a.Description <> e.Description" + Environment.NewLine +
-                                         "        OR a.MeterTypeCategoryID <> e.MeterTypeCategoryID )", _Connection);
+                                         "        OR a.MeterTypeCategoryID <> e.MeterTypeCategoryID" + Environment.NewLine +
+                                         "        OR a.MeterTypeCategory <> c.MeterTypeCategory )", _Connection);
                 ExecuteNonQuery(command,_regularTimeoutInSeconds);
 
                 command = new SqlCommand("UPDATE a"+ Environment.NewLine +
