@@ -102,6 +102,13 @@ namespace da.Tests
         }
 
         [Fact]
+        public void ACommandLineValueKeepsItsColons()
+        {
+            Dictionary<string, string> args = (Dictionary<string, string>)Call("ParseCommandLine", "--dgs:srv --co:ABC --u:bob --p:a:b");
+            Assert.Equal("a:b", args["Password"]);
+        }
+
+        [Fact]
         public void NoDGServerShowsCouldNotContact()
         {
             clsLogonProfile profile = new clsLogonProfile { SQLServer = "127.0.0.1", DGServer = "127.0.0.1", DGServerPort = FreePort(), CurrentUser = "bob", Company = "ABC" };

@@ -125,12 +125,13 @@ namespace da.Tests
                 server.StandardOutput.ReadLine();   // listening
 
                 // ConfigFileEntry's command line, as the service's first pass runs it.
-                string[] entries = RunLauncher("--dgs:127.0.0.1", "--dgsp:" + port, "--sqs:127.0.0.1", "--db:CoABC", "--u:bob", "--p:x", "--mode:ConnectionTest");
+                string[] entries = RunLauncher("--dgs:127.0.0.1", "--dgsp:" + port, "--sqs:127.0.0.1", "--db:CoABC", "--u:bob", "--p:x:y", "--mode:ConnectionTest");
 
                 Assert.Equal("CONNECTIONTEST", ((DG.Utils.UI.Logon.clsLogonProfile)typeof(da_DataProcess.Program)
                     .GetField("_oProfile", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).ProfileName);
                 Assert.Equal("ABC", DG.Environment.Common.Company);
                 Assert.Equal("bob", DG.Environment.Common.AppUserName);
+                Assert.Equal("x:y", DG.Environment.Common.AppPassword);
                 // The run takes the execution login, with the value the DG server hands out.
                 Assert.Equal(DG.Environment.Common.DEFAULTSQLEXECUSERNAME, DG.Environment.Common.SqlUserName);
                 Assert.Equal("execValue", DG.Environment.Common.SqlPassword);

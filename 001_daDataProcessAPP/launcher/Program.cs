@@ -154,7 +154,7 @@ namespace da_DataProcess
 
                 foreach (string s in arrSwitches)
                 {
-                    string[] arrKeyValue = s.Split(new char[] { ':' });
+                    string[] arrKeyValue = s.Split(new char[] { ':' }, 2);
 
                     string sKey = arrKeyValue[0].Trim(new char[] { ' ', '\t' });
                     switch (sKey)

@@ -319,10 +319,10 @@ namespace da_Configure
 
                     foreach (string s in arrSwitches)
                     {
-                        // Only the text between the first and second ':' is used as the value, so
-                        // a value containing ':' is cut short. A key with no value throws, except
-                        // "p", which yields an empty password.
-                        string[] arrKeyValue = s.Split(new char[] { ':' });
+                        // Only the first ':' separates the key from its value, so a value may
+                        // contain ':'. A key with no value throws, except "p", which yields an
+                        // empty password.
+                        string[] arrKeyValue = s.Split(new char[] { ':' }, 2);
 
                         string sKey = arrKeyValue[0].Trim(new char[] { ' ', '\t' });
                         switch (sKey)
