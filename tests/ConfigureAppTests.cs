@@ -74,6 +74,7 @@ namespace da.Tests
                 XmlDocument doc = new XmlDocument();
                 doc.Load(file);
                 XmlNode lines = doc.DocumentElement["ExeConfig"]["Lines"];
+                doc.DocumentElement["appSettings"].PrependChild(doc.CreateComment(" mail settings "));
                 bool changed = false;
                 Thread ui = new Thread(() => changed = frmServiceConfigSettings.ServiceConfigSettingsChanged(doc, doc.DocumentElement["appSettings"], lines, null));
                 ui.SetApartmentState(ApartmentState.STA);
@@ -118,11 +119,12 @@ namespace da.Tests
         public void ConfigFileEntryRebuildsTheCommandLineItParsed()
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<Lines><add Key=\"K\" Path=\"p.exe\" CmdLine=\"--dgs:dg --sqs:sq --db:Data1 --co:ABC --u:bob --p:pw\" " +
+            doc.LoadXml("<Lines><add Key=\"K\" Path=\"p.exe\" CmdLine=\"--dgs:dg --sqs:sq --db:Data1 --co:ABC --u:bob --p:p:w\" " +
                 "ExecutionTime=\"2:00 AM\" ExecutionFrequencyDays=\"7\" Verbose=\"yes\" Enabled=\"False\" /></Lines>");
             ConfigFileEntry entry = new ConfigFileEntry(doc.DocumentElement.FirstChild);
             Assert.Equal("ABC", entry.CompanyID);
             Assert.Equal("Data1", entry.DatabaseName);
+            Assert.Equal("p:w", entry.Password);
             Assert.True(entry.InVerboseMode);
             Assert.False(entry.IsEnabled);
 
@@ -140,6 +142,13 @@ namespace da.Tests
             timeOnly.TimeOfDay = new DateTime(2000, 1, 1, 3, 30, 0);
             Assert.True(timeOnly.UpdateToConfiguration(doc, doc.DocumentElement));
             Assert.Equal("03:30:00", node.GetAttribute("ExecutionTime"));
+
+            // A line without a company switch, whose database does not name one, is written back without one.
+            node.SetAttribute("CmdLine", "--dgs:dg --sqs:sq --db:Data1 --u:bob");
+            ConfigFileEntry noCompany = new ConfigFileEntry(node);
+            noCompany.SQLServer = "sq2";
+            Assert.True(noCompany.UpdateToConfiguration(doc, doc.DocumentElement));
+            Assert.Equal("--dgs:dg --sqs:sq2 --db:Data1 --u:bob", node.GetAttribute("CmdLine"));
         }
 
         [Fact]

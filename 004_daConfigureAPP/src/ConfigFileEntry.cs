@@ -439,9 +439,9 @@ namespace da_ConfigureAPP
 
       foreach( string s in sArgs )
       {
-        // Splitting on every ':' keeps only the text before a second colon. For example, "p:a:b"
-        // gives a password of "a".
-        string[]    sCommandArg = s.Split( new char[] {':'} );
+        // Only the first ':' separates the switch from its value. For example, "p:a:b" gives a
+        // password of "a:b".
+        string[]    sCommandArg = s.Split( new char[] {':'}, 2 );
         switch( sCommandArg[ 0 ].Trim( new char[] {' ', '\t'} ) )
         {
           case "sqs": // SQL Server
@@ -548,7 +548,7 @@ namespace da_ConfigureAPP
       sb.Append( _sqlServer );
       // The short form is used when the database is "Co" plus the company, case-insensitively.
       // This round-trips through the legacy rule in ParseCommandLine.
-      if( _databaseName.ToLower() == "co" + _companyID.ToLower() )
+      if( _companyID != null && _databaseName.ToLower() == "co" + _companyID.ToLower() )
       {
         sb.Append( " --db:Co" );
         sb.Append( _companyID );
@@ -557,8 +557,12 @@ namespace da_ConfigureAPP
       {
         sb.Append( " --db:" );
         sb.Append( _databaseName );
-        sb.Append( " --co:" );
-        sb.Append( _companyID );
+        // A line loaded without a company switch is written back without one.
+        if( _companyID != null )
+        {
+          sb.Append( " --co:" );
+          sb.Append( _companyID );
+        }
       }
       sb.Append( " --u:" );
       sb.Append( _accountName );

@@ -1046,10 +1046,10 @@ SELECT Password FROM [@DB]..CoUsers WHERE UserID = 'Admin'");
 		private bool DoesDatabaseExistAndIsActive(string strDBName, ref string strDBCompatibility)
 		{
 			bool DoesDatabaseExistAndIsActiveRet = false;
+			Results rs = null;
 
 			try
 			{
-				Results rs = null;
 				SQLString sql = new SQLString();
 				sql.Append("SELECT Status, cmptlevel FROM Master.dbo.sysdatabases " +
 							" WHERE name = [@DBName]");

@@ -92,7 +92,10 @@ namespace da_ConfigureAPP
 
             foreach (XmlNode addNode in _appSettings.ChildNodes)
             {
-                // Every child node must carry a "key" attribute, and a matching key needs a
+                // Comments and other non-element nodes carry no attributes.
+                if (addNode.NodeType != XmlNodeType.Element)
+                    continue;
+                // Every element must carry a "key" attribute, and a matching key needs a
                 // "value", or this throws.
                 if (addNode.Attributes["key"].Value == "EmailFrom")
                 {
@@ -314,7 +317,8 @@ namespace da_ConfigureAPP
                 // Only keys already in appSettings are updated. A missing key is not added.
                 foreach (XmlNode addNode in _appSettings.ChildNodes)
                 {
-                    // The cast assumes every child of appSettings is an element.
+                    if (addNode.NodeType != XmlNodeType.Element)
+                        continue;
                     XmlElement elem = (XmlElement)addNode;
                     if (addNode.Attributes["key"].Value == "EmailFrom" && addNode.Attributes["value"].Value != _emailFrom)
                     {
